@@ -384,6 +384,8 @@ public class GameState : MonoBehaviour
 		if (enableCheatCodes) {
 			CheckCheatCodeInput();
 		}
+
+		MovementManager.UpdateAll();
 	}
 
 	public void GetCameraStartCoords(out Vector3 position, out Quaternion rotation)
@@ -521,6 +523,7 @@ public class GameState : MonoBehaviour
 
 		Time.timeScale = 1f;
 
+		ReadCommandlineArgs();
         RTSInput.InitializeInput();
         InitAudioSettings();
 

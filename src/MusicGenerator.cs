@@ -98,7 +98,7 @@ public class MusicGenerator : MonoBehaviour
     {
         Init();
 
-        if (state == CurrentGameState.GS_MainMenu)
+        if (state == CurrentGameState.GS_LaunchScreen)
         {
             source.clip = menuLoopSound;
             MusicVolumeTarget1 = 0;
@@ -115,9 +115,7 @@ public class MusicGenerator : MonoBehaviour
 
         if(state != CurrentGameState.GS_Playing && state != CurrentGameState.GS_GameOver)
         {
-            // Index 0 matches neither source 1 nor source 2 in FadeMusicInternal, so its fade
-            // still writes to MusicVolumeTarget2.
-            FadeMusic(0f, .5f, 0);
+            FadeMusic(0f, .5f, 2);
             FadeMusic(0f, .5f, 1);
         }
     }
@@ -177,6 +175,7 @@ public class MusicGenerator : MonoBehaviour
             float chunkStart = (currentChunk*chunkSize);
 
             ProcessPlayerMovement(mLastPlayerPos, player.transform.position, player.transform.position.x-chunkStart, chunkSize);
+            mLastPlayerPos = player.transform.position;
         }
     }
 

@@ -296,6 +296,7 @@ public class Player : MonoBehaviour
 
 			this.roundStats.trisCollectedThisRegion = 0;
 			this.roundStats.barrelRollsThisRegion = 0;
+			this.roundStats.currentRegionScore = 0;
 			this.roundStats.currentRegionSpeedBoostsCollected = 0;
 			this.roundStats.bCurrentRegionTurnedLeft = false;
 			this.roundStats.bCurrentRegionTurnedRight = false;
@@ -999,7 +1000,7 @@ public class Player : MonoBehaviour
             this.StartCoroutine("DoDeathSequence");
 
             // Stop counting round time played (otherwise it will continue to run during post-game ad break etc)
-            this.StopCoroutine("CountRoundTimePlayed");
+            GameState.Instance().StopCoroutine("CountRoundTimePlayed");
 
 			Platform.StoreStats ();
 		}
@@ -1055,9 +1056,8 @@ public class Player : MonoBehaviour
 			return;	
 		}
 		
-		// Max of a value and itself minus dt always keeps the value, so stuckFactor never decays
-		// here; it only grows by 0.1 per building contact.
-		this.stuckFactor = Mathf.Max(this.stuckFactor, this.stuckFactor - Time.deltaTime);
+		// stuckFactor grows by 0.1 per building contact and decays toward 0 by dt.
+		this.stuckFactor = Mathf.Max(0.0f, this.stuckFactor - Time.deltaTime);
 
 		if (this.mPowerupBoostTimeLeft <= 0f)
 		{

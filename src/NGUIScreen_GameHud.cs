@@ -1,0 +1,93 @@
+using UnityEngine;
+
+/// <summary>
+/// The in-round HUD: score, multiplier, player message, pickup counts, tri combo pips and the
+/// popup of points gained.
+/// </summary>
+public class NGUIScreen_GameHud : MonoBehaviour
+{
+	// Seconds a points popup stays up; points gained meanwhile add to its total.
+	const float POINTS_POPUP_TIME = 1.5f;
+
+	public UILabel messageLabel;
+	public UILabel scoreLabel;
+	public UILabel multiplierLabel;
+	public GameObject hudMsgObj;
+	public GameObject portalIndicatorObj;
+	public GameObject pauseObj;
+
+	// Index 0 is jumps, 1 is shields.
+	[System.NonSerialized] public int[] pickupCount = new int[2];
+	[System.NonSerialized] public int[] pickupMax = new int[2];
+	[System.NonSerialized] public bool jumpButtonVisible;
+	[System.NonSerialized] public string abilities = string.Empty;
+	[System.NonSerialized] public int triComboPips;
+	[System.NonSerialized] public int lastPoints;
+	[System.NonSerialized] public int pointsPopupTotal;
+	float mLastPointsTime = float.MinValue;
+
+	public void ActivatePause()
+	{
+		pauseObj.SetActive(true);
+	}
+
+	// The on-screen jump button exists on touch platforms and shows while the ship holds a jump.
+	public bool ShowJumpButton()
+	{
+		RuntimePlatform platform = Application.platform;
+		Player player = GameState.Instance().mPlayer;
+		return (platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer)
+			&& player != null && player.NumJumpPowerups > 0;
+	}
+
+	public void UpdatePickupCount(int slot, int cur, int max)
+	{
+		pickupCount[slot] = cur;
+		pickupMax[slot] = max;
+	}
+
+	public void OnUpdateJumpVisibility()
+	{
+		jumpButtonVisible = ShowJumpButton();
+	}
+
+	public void UpdateAbilities()
+	{
+		abilities = NGUIScreen_Objectives.ActiveAbilityNames();
+	}
+
+	// Pickup counts are left as Player last sent them (it does so just before); the pips follow
+	// the round's combo count, which a portal detour keeps.
+	public void ResetHud()
+	{
+		Player player = GameState.Instance().mPlayer;
+		triComboPips = player != null ? player.TriComboCount() : 0;
+		lastPoints = 0;
+		pointsPopupTotal = 0;
+		mLastPointsTime = float.MinValue;
+		OnUpdateJumpVisibility();
+	}
+
+	// The pips fill up to TRI_COMBO_COUNT_MAX; the tri after a full row starts a new one, since
+	// the multiplier level-up clears the combo count.
+	public void AddTriComboPip()
+	{
+		triComboPips = triComboPips % Player.TRI_COMBO_COUNT_MAX + 1;
+	}
+
+	public void ResetTriComboCount()
+	{
+		triComboPips = 0;
+	}
+
+	public void AddPoints(int points)
+	{
+		if (Time.time - mLastPointsTime > POINTS_POPUP_TIME)
+		{
+			pointsPopupTotal = 0;
+		}
+		lastPoints = points;
+		pointsPopupTotal += points;
+		mLastPointsTime = Time.time;
+	}
+}

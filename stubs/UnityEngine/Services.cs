@@ -1,0 +1,156 @@
+// Stand-in for the Unity engine (UnityEngine): runtime services (Time, Debug, Application, PlayerPrefs, Resources, attributes, small enums).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text;
+
+namespace UnityEngine {
+	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
+
+	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+
+	public enum SystemLanguage {
+		Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish,
+		French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian,
+		Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian,
+		Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
+	}
+
+	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
+	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute {
+		public AddComponentMenu(string menuName) { }
+		public AddComponentMenu(string menuName, int order) { }
+	}
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute {
+		public RequireComponent(Type requiredComponent) { }
+		public RequireComponent(Type requiredComponent, Type requiredComponent2) { }
+	}
+	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
+	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
+	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+	[AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
+	[AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
+
+	public static class Time {
+		internal static double sTime, sUnscaledTime;
+		static float sDelta;
+		static int sFrame;
+		public static float timeScale = 1f;
+		public static float fixedDeltaTime = 0.02f;
+		public static float time { get { return (float)sTime; } }
+		public static float timeSinceLevelLoad { get { return (float)sTime; } }
+		public static float realtimeSinceStartup { get { return (float)sUnscaledTime; } }
+		public static float deltaTime { get { return sDelta; } }
+		public static float unscaledDeltaTime { get { return EngineHost.fixedStep; } }
+		public static int frameCount { get { return sFrame; } }
+		internal static void Advance(float step) {
+			sDelta = step * timeScale;
+			sTime += sDelta;
+			sUnscaledTime += step;
+			sFrame++;
+		}
+		internal static void Reset() { sTime = sUnscaledTime = 0; sDelta = 0f; sFrame = 0; timeScale = 1f; fixedDeltaTime = 0.02f; }
+	}
+
+	public static class Debug {
+		internal static bool sDebugBuild;
+		public static bool isDebugBuild { get { return sDebugBuild; } }
+		static string Text(object message) { return message == null ? "Null" : message.ToString(); }
+		public static void Log(object message) { Console.Out.WriteLine(Text(message)); }
+		public static void Log(object message, Object context) { Log(message); }
+		public static void LogWarning(object message) { Console.Out.WriteLine("Warning: " + Text(message)); }
+		public static void LogWarning(object message, Object context) { LogWarning(message); }
+		public static void LogError(object message) { Console.Out.WriteLine("Error: " + Text(message)); }
+		public static void LogError(object message, Object context) { LogError(message); }
+		public static void LogException(Exception exception) {
+			string trace = exception.StackTrace ?? "";
+			int nl = trace.IndexOf('\n');
+			Console.Out.WriteLine("Exception: " + exception.GetType().Name + ": " + exception.Message + " " + (nl >= 0 ? trace.Substring(0, nl) : trace).Trim());
+		}
+		public static void LogException(Exception exception, Object context) { LogException(exception); }
+	}
+
+	public static class Application {
+		internal static string sDataPath;
+		internal static bool sEditor, sQuit;
+		internal static RuntimePlatform sPlatform = RuntimePlatform.LinuxPlayer;
+		public static string persistentDataPath {
+			get {
+				string path = sDataPath ?? Path.Combine(Path.GetTempPath(), "unity-standin-data");
+				Directory.CreateDirectory(path);
+				return path;
+			}
+		}
+		public static string dataPath { get { return AppContext.BaseDirectory.Replace('\\', '/').TrimEnd('/') + "/Game_Data"; } }
+		public static RuntimePlatform platform { get { return sPlatform; } }
+		public static bool isEditor { get { return sEditor; } }
+		public static bool isPlaying { get { return true; } }
+		public static void Quit() { sQuit = true; }
+		public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
+	}
+
+	public static class PlayerPrefs {
+		static Dictionary<string, object> sPrefs;
+		static string FilePath { get { return Path.Combine(Application.persistentDataPath, "playerprefs.txt"); } }
+
+		static Dictionary<string, object> Prefs {
+			get {
+				if (sPrefs != null) return sPrefs;
+				sPrefs = new Dictionary<string, object>();
+				if (File.Exists(FilePath)) {
+					foreach (string line in File.ReadAllLines(FilePath)) {
+						string[] parts = line.Split('\t');
+						if (parts.Length != 3) continue;
+						string key = Unescape(parts[1]), value = Unescape(parts[2]);
+						if (parts[0] == "i") sPrefs[key] = int.Parse(value, CultureInfo.InvariantCulture);
+						else if (parts[0] == "f") sPrefs[key] = float.Parse(value, CultureInfo.InvariantCulture);
+						else sPrefs[key] = value;
+					}
+				}
+				return sPrefs;
+			}
+		}
+		static string Escape(string s) { return s.Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\n", "\\n").Replace("\r", "\\r"); }
+		static string Unescape(string s) {
+			StringBuilder sb = new StringBuilder();
+			for (int i = 0; i < s.Length; i++) {
+				if (s[i] != '\\' || i + 1 == s.Length) { sb.Append(s[i]); continue; }
+				char c = s[++i];
+				sb.Append(c == 't' ? '\t' : c == 'n' ? '\n' : c == 'r' ? '\r' : c);
+			}
+			return sb.ToString();
+		}
+
+		public static int GetInt(string key, int defaultValue = 0) { return Prefs.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
+		public static void SetInt(string key, int value) { Prefs[key] = value; }
+		public static float GetFloat(string key, float defaultValue = 0f) { return Prefs.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
+		public static void SetFloat(string key, float value) { Prefs[key] = value; }
+		public static string GetString(string key, string defaultValue = "") { return Prefs.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
+		public static void SetString(string key, string value) { Prefs[key] = value ?? ""; }
+		public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
+		public static void DeleteKey(string key) { Prefs.Remove(key); }
+		public static void DeleteAll() { Prefs.Clear(); }
+		public static void Save() {
+			StringBuilder sb = new StringBuilder();
+			foreach (KeyValuePair<string, object> kv in Prefs) {
+				string type = kv.Value is int ? "i" : kv.Value is float ? "f" : "s";
+				string value = kv.Value is float f ? f.ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(kv.Value, CultureInfo.InvariantCulture);
+				sb.Append(type).Append('\t').Append(Escape(kv.Key)).Append('\t').Append(Escape(value)).Append('\n');
+			}
+			File.WriteAllText(FilePath, sb.ToString());
+		}
+		internal static void Reset() { sPrefs = null; }
+	}
+
+	public static class Resources {
+		internal static readonly Dictionary<string, Object> sRegistered = new Dictionary<string, Object>();
+		public static Object Load(string path) { return sRegistered.TryGetValue(path, out Object o) && o ? o : null; }
+		public static Object Load(string path, Type type) {
+			Object o = Load(path);
+			if (o == null || type.IsInstanceOfType(o)) return o;
+			return o is GameObject go && typeof(Component).IsAssignableFrom(type) ? go.GetComponent(type) : null;
+		}
+		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+	}
+}
