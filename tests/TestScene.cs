@@ -29,23 +29,29 @@ public static class TestScene
 	{
 		ResetEngine(keepSave);
 		GameState gs = Scene.Build().gameState;
-		for (int i = 0; i < 600 && !GameState.loadSequenceDone; i++)
-		{
-			EngineHost.Frame();
-		}
-		Assert.True(GameState.loadSequenceDone);
+		Assert.True(RunUntil(() => GameState.loadSequenceDone, 600));
 		return gs;
 	}
 
 	public static Player Play(GameState gs, string mode = "Basic")
 	{
 		gs.EnterGameMode(gs.FindGameModeByFilename(mode), null, null);
-		for (int i = 0; i < 60 && gs.mCurrentState != CurrentGameState.GS_Playing; i++)
+		Assert.True(RunUntil(() => gs.mCurrentState == CurrentGameState.GS_Playing, 60));
+		return gs.mPlayer;
+	}
+
+	/// <summary>Runs frames until the condition holds; false when it never did.</summary>
+	public static bool RunUntil(Func<bool> condition, int maxFrames)
+	{
+		for (int i = 0; i < maxFrames; i++)
 		{
+			if (condition())
+			{
+				return true;
+			}
 			EngineHost.Frame();
 		}
-		Assert.Equal(CurrentGameState.GS_Playing, gs.mCurrentState);
-		return gs.mPlayer;
+		return condition();
 	}
 
 	public static string CaptureLog(Action action)
