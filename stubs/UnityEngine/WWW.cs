@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): WWW and WWWForm, real HTTP through HttpClient (UNITY_WWW_HOSTS maps host names to local addresses).
+// Stand-in for the Unity engine (UnityEngine): WWW and WWWForm, real HTTP through HttpClient (UNITY_WWW_HOSTS maps host names, or * for any, to local addresses).
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -47,7 +47,7 @@ namespace UnityEngine {
 			string hosts = Environment.GetEnvironmentVariable("UNITY_WWW_HOSTS") ?? "";
 			foreach (string pair in hosts.Split(',', StringSplitOptions.RemoveEmptyEntries)) {
 				string[] kv = pair.Split('=', 2);
-				if (kv.Length != 2 || !string.Equals(kv[0].Trim(), b.Host, StringComparison.OrdinalIgnoreCase)) continue;
+				if (kv.Length != 2 || (kv[0].Trim() != "*" && !string.Equals(kv[0].Trim(), b.Host, StringComparison.OrdinalIgnoreCase))) continue;
 				string[] hp = kv[1].Trim().Split(':');
 				b.Host = hp[0];
 				if (hp.Length > 1) b.Port = int.Parse(hp[1]);
