@@ -64,8 +64,12 @@ public class Scene
 		gs.DiffusionObj = new GameObject("Diffusion").AddComponent<Diffusion>();
 		gs.mStatsLogic = stateObj.AddComponent<PlayerStats>();
 		gs.mAssetLibrary = stateObj.AddComponent<GameEventAssetLibrary>();
-		gs.mMinSunAngle = 10f;
-		gs.mMaxSunAngle = 60f;
+		gs.mAssetLibrary.musicClips = new AudioClip[] { Clip("WorldMusic", 60f) };
+		// The sun's angle from the zenith over a day: shadows grow from about half a building's
+		// height to under three heights, so at sunset a third of the ground is in shade and a
+		// tall tower's shadow still takes about a second to cross (the meter's drain time).
+		gs.mMinSunAngle = 30f;
+		gs.mMaxSunAngle = 70f;
 		gs.mAudio_GameOver = Clip("GameOver", 30f);
 		gs.GoogleAnalyticsObjPrefab = scene.Prefab("GoogleAnalytics");
 		gs.mHudTemplate = scene.Prefab("HUD").AddComponent<RaceTheSunHUD>();
@@ -118,7 +122,8 @@ public class Scene
 		music.PostStageTrack = Clip("PostStage", 4f);
 		music.PreRoundTrack = Clip("PreRound", 4f);
 		music.mSundownMusic = Clip("Sundown", 30f);
-		music.mSunDownMusicSunAngle = 50f;
+		// Three quarters through the day (30 to 70 degrees).
+		music.mSunDownMusicSunAngle = 60f;
 		music.allStageMelodyInfo = new StageMelodyInfo[3];
 		for (int i = 0; i < music.allStageMelodyInfo.Length; i++)
 		{
@@ -198,8 +203,11 @@ public class Scene
 		{
 			player.mPowerMeterLevels[i] = new Player.PowerMeterLevel();
 			player.mPowerMeterLevels[i].mMeterScale = (i + 1) / 4f;
-			player.mPowerMeterLevels[i].mSpeedScale = 0.4f + 0.2f * i;
+			// An empty meter gives no speed: in the dark the ship stops and the round ends.
+			player.mPowerMeterLevels[i].mSpeedScale = i / 3f;
 		}
+		// A jump clears the tallest building (60) and lands within a region: 62 high, 7 s long.
+		player.mPowerupJumpImpulse = 35f;
 		player.mPowerupBoostTime = 3f;
 		player.mPowerupBoostMaxSpeedScale = 1.5f;
 		player.mPowerupBoostAccelScale = 2f;
