@@ -83,6 +83,7 @@ namespace UnityEngine {
 			Vector3 step = motion / steps;
 			CollisionFlags flags = CollisionFlags.None;
 			List<ControllerColliderHit> hits = new List<ControllerColliderHit>();
+			List<Bounds> hitBoxes = new List<Bounds>();
 			HashSet<Collider> touched = new HashSet<Collider>();
 			for (int i = 0; i < steps; i++) {
 				for (int axis = 0; axis < 3; axis++) {
@@ -103,9 +104,9 @@ namespace UnityEngine {
 						float sign = step[axis] > 0f ? -1f : 1f;
 						Vector3 normal = Vector3.zero;
 						normal[axis] = sign;
-						Vector3 point = box.center;
+						Vector3 point = Vector3.zero;
 						point[axis] = sign < 0f ? hitBox.min[axis] : hitBox.max[axis];
-						for (int k = 0; k < 3; k++) if (k != axis) point[k] = Mathf.Clamp(point[k], hitBox.min[k], hitBox.max[k]);
+						hitBoxes.Add(hitBox);
 						hits.Add(new ControllerColliderHit { controller = this, collider = hitCollider, point = point, normal = normal, moveDirection = motion.normalized });
 						flags |= axis == 1 ? (sign > 0f ? CollisionFlags.Below : CollisionFlags.Above) : CollisionFlags.Sides;
 						step[axis] = 0f;
@@ -117,6 +118,12 @@ namespace UnityEngine {
 			t.position += displacement;
 			mGrounded = (flags & CollisionFlags.Below) != 0;
 			mVelocity = Time.deltaTime > 0f ? displacement / Time.deltaTime : Vector3.zero;
+			// The contact point lies beside where the move ended, as the callback sees the controller there.
+			for (int n = 0; n < hits.Count; n++) {
+				Vector3 point = hits[n].point;
+				for (int k = 0; k < 3; k++) if (hits[n].normal[k] == 0f) point[k] = Mathf.Clamp(box.center[k], hitBoxes[n].min[k], hitBoxes[n].max[k]);
+				hits[n].point = point;
+			}
 			foreach (ControllerColliderHit hit in hits) if (this) SendMessage("OnControllerColliderHit", hit, SendMessageOptions.DontRequireReceiver);
 			HashSet<Collider> now = new HashSet<Collider>();
 			for (int n = 0; n < triggers.Count; n++) if (Physics.Overlap(box, triggerBoxes[n])) now.Add(triggers[n]);
