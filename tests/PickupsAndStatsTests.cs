@@ -4,10 +4,10 @@ using Xunit;
 
 public class PickupsAndStatsTests
 {
-	static GameObject Put(Player p, float ahead, Vector3 size, float z = 0f)
+	static GameObject Put(Player p, float ahead, Vector3 size)
 	{
 		GameObject obj = new GameObject("Thing");
-		obj.transform.position = new Vector3(p.transform.position.x + ahead, p.transform.position.y, p.transform.position.z + z);
+		obj.transform.position = p.transform.position + new Vector3(ahead, 0f, 0f);
 		obj.AddComponent<BoxCollider>().size = size;
 		return obj;
 	}
@@ -254,6 +254,107 @@ public class PickupsAndStatsTests
 			EngineHost.Frames(waits[i]);
 			Assert.Equal(counts[i], gs.mStatsLogic.GetStat(gs.mStats, PlayerStatType.CloudsTouched, false));
 		}
+		Assert.Null(EngineHost.lastException);
+	}
+
+	static long Stat(PlayerStatType type)
+	{
+		GameState gs = GameState.Instance();
+		return gs.mStatsLogic.GetStat(gs.mStats, type, true);
+	}
+
+	[Fact]
+	public void StatsGrowInARoundAndSurviveANewStart()
+	{
+		GameState gs = TestScene.Start();
+		Player p = Flying(gs);
+		Fly(p, Powerup.PowerupType.PT_Coin, 1);
+		Fly(p, Powerup.PowerupType.PT_Pain, 1);
+		EngineHost.Frames(60);
+		Building(p, 20f);
+		Assert.True(TestScene.RunUntil(() => gs.mCurrentState == CurrentGameState.GS_GameOver, 60));
+		long distance = Stat(PlayerStatType.DistanceTraveled);
+		Assert.True(distance > 200);
+		TestScene.Start(true);
+		Assert.Equal(distance, Stat(PlayerStatType.DistanceTraveled));
+		Assert.Equal(1, Stat(PlayerStatType.RoundsPlayed));
+		Assert.Equal(1, Stat(PlayerStatType.CoinsCollected));
+		// The pain object and the crash.
+		Assert.Equal(2, Stat(PlayerStatType.Collisions));
+		Assert.Null(EngineHost.lastException);
+	}
+
+	[Fact]
+	public void FinishingObjectivesRaisesTheLevelAndUnlocks()
+	{
+		GameState gs = TestScene.Start();
+		Crash(gs, 60);
+		Crash(gs, 60);
+		// Level 1: 10 tris and 2000 units in a round, 3 rounds played.
+		Player p = Flying(gs);
+		Fly(p, Powerup.PowerupType.PT_Coin, 10);
+		Assert.Equal(1, gs.mStats.Level);
+		Assert.False(gs.mStatsLogic.IsItemUnlocked(gs.mStats, ItemID.Pickup_Jump));
+		Assert.True(TestScene.RunUntil(() => gs.mStats.Level == 2, 900));
+		Assert.True(gs.mStatsLogic.IsItemUnlocked(gs.mStats, ItemID.Pickup_Jump));
+		Assert.Equal(1, p.MaxJumps());
+		Assert.Null(EngineHost.lastException);
+	}
+
+	[Fact]
+	public void LoveCodeLevelsUpOnOptionsAndFinishesAnObjectiveInPlay()
+	{
+		GameState gs = TestScene.Start();
+		AudioSource sound = Camera.main.GetComponent<AudioSource>();
+		Love(1);
+		Assert.Equal(1, gs.mStats.Level);
+		NGUIManager.Instance().screen_Options.gameObject.SetActive(true);
+		foreach (KeyCode k in new[] { KeyCode.L, KeyCode.O, KeyCode.X, KeyCode.V, KeyCode.E })
+			Tap(k);
+		Assert.Equal(1, gs.mStats.Level);
+		Love(1);
+		Assert.Equal(2, gs.mStats.Level);
+		Assert.True(gs.mStatsLogic.IsItemUnlocked(gs.mStats, ItemID.Pickup_Jump));
+		Assert.Same(gs.mPlayerPrefab[0].mTriLevelupSound, sound.lastOneShot);
+
+		Flying(gs);
+		Love(1);
+		Assert.Equal(new[] { true, false, false }, gs.mStats.objectivesDone);
+		Assert.Equal(2, gs.mStats.Level);
+		Assert.Null(EngineHost.lastException);
+	}
+
+	/// <summary>Level 7 through the code on the options screen: StartingMultiplier2, JumpMaster, ShieldMaster.</summary>
+	static GameState StartAtLevel7()
+	{
+		GameState gs = TestScene.Start();
+		NGUIManager.Instance().screen_Options.gameObject.SetActive(true);
+		Love(6);
+		Assert.Equal(7, gs.mStats.Level);
+		return gs;
+	}
+
+	[Fact]
+	public void StartMultiplierComesFromUnlocks()
+	{
+		GameState gs = StartAtLevel7();
+		Assert.Equal(3, TestScene.Play(gs).Multiplier());
+		Assert.Null(EngineHost.lastException);
+	}
+
+	[Fact]
+	public void AbilitiesRaiseJumpAndShieldLimits()
+	{
+		GameState gs = StartAtLevel7();
+		Player p = Flying(gs);
+		Powerup jump = Pickup(p, Powerup.PowerupType.PT_Jump, 60f);
+		Powerup shield = Pickup(p, Powerup.PowerupType.PT_Shield, 100f);
+		Fly(p, Powerup.PowerupType.PT_Jump, 2);
+		Fly(p, Powerup.PowerupType.PT_Shield, 2);
+		Assert.Equal(2, p.NumJumpPowerups);
+		Assert.Equal(2, p.NumShieldPowerups);
+		Assert.True(jump.gameObject.activeSelf && shield.gameObject.activeSelf);
+		Assert.Equal(new[] { 2, 2 }, NGUIManager.Instance().gameHUD.pickupMax);
 		Assert.Null(EngineHost.lastException);
 	}
 }
