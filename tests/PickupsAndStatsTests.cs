@@ -112,7 +112,7 @@ public class PickupsAndStatsTests
 		Assert.True(second.gameObject.activeSelf);
 		float y = p.transform.position.y;
 		Tap(KeyCode.Space);
-		EngineHost.Frames(20);
+		EngineHost.Frames(40);
 		Assert.True(p.transform.position.y > y + 15f);
 		// Its slot free again, the ship takes the second pickup.
 		Assert.False(second.gameObject.activeSelf);

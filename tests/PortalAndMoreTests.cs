@@ -153,7 +153,7 @@ public class PortalAndMoreTests
 		probe.Start();
 		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 		probe.Stop();
-		Environment.SetEnvironmentVariable("UNITY_WWW_HOSTS", "cylelin.com=127.0.0.1:" + port);
+		Environment.SetEnvironmentVariable("UNITY_WWW_HOSTS", "*=127.0.0.1:" + port);
 		HttpListener server = new HttpListener();
 		Func<string, bool> check = (answer) => {
 			if (answer != null) {
