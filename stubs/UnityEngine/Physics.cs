@@ -98,6 +98,18 @@ namespace UnityEngine {
 						float allowed = delta > 0f ? Math.Max(0f, cb.min[axis] - box.max[axis]) : Math.Min(0f, cb.max[axis] - box.min[axis]);
 						if (Math.Abs(allowed) <= Math.Abs(delta)) { delta = allowed; hitCollider = solids[n]; hitBox = cb; }
 					}
+					// A capsule's round side slides off an edge it only clips (its centre is beside the
+					// box on the other horizontal axis): it is pushed clear there and goes on.
+					int side = 2 - axis;
+					bool slid = false;
+					if (hitCollider != null && axis != 1 && (box.center[side] > hitBox.max[side] || box.center[side] < hitBox.min[side])) {
+						Bounds clear = box;
+						clear.center = Shift(box.center, side, box.center[side] > hitBox.max[side] ? hitBox.max[side] - box.min[side] : hitBox.min[side] - box.max[side]);
+						Bounds next = clear;
+						next.center = Shift(clear.center, axis, step[axis]);
+						slid = !solidBoxes.Exists(cb => Physics.Overlap(next, cb) && !Physics.Overlap(box, cb));
+						if (slid) { box = clear; delta = step[axis]; }
+					}
 					box.center = Shift(box.center, axis, delta);
 					if (hitCollider != null) {
 						float sign = step[axis] > 0f ? -1f : 1f;
@@ -108,7 +120,7 @@ namespace UnityEngine {
 						for (int k = 0; k < 3; k++) if (k != axis) point[k] = Mathf.Clamp(point[k], hitBox.min[k], hitBox.max[k]);
 						hits.Add(new ControllerColliderHit { controller = this, collider = hitCollider, point = point, normal = normal, moveDirection = motion.normalized });
 						flags |= axis == 1 ? (sign > 0f ? CollisionFlags.Below : CollisionFlags.Above) : CollisionFlags.Sides;
-						step[axis] = 0f;
+						if (!slid) step[axis] = 0f;
 					}
 				}
 				for (int n = 0; n < triggers.Count; n++) if (Physics.Overlap(box, triggerBoxes[n])) touched.Add(triggers[n]);
