@@ -63,7 +63,15 @@ public static class Program
 				gs.TogglePause();
 				break;
 			case "menu":
-				gs.GotoLaunchScreen(true);
+				// In the editor, its exit button; elsewhere the menu button.
+				if (gs.mCurrentState == CurrentGameState.GS_EditMode)
+				{
+					gs.EndEditMode();
+				}
+				else
+				{
+					gs.GotoLaunchScreen(true);
+				}
 				break;
 			case "edit":
 				gs.NotifyPlayerEditMode();
@@ -83,8 +91,12 @@ public static class Program
 
 	static KeyCode ParseKey(string name)
 	{
+		// "Left" and the like stand for the arrow keys they are bound to.
 		KeyCode key;
-		Enum.TryParse(name, true, out key);
+		if (!Enum.TryParse(name, true, out key))
+		{
+			Enum.TryParse(name + "Arrow", true, out key);
+		}
 		return key;
 	}
 
