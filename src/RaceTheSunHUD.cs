@@ -20,7 +20,6 @@ public class RaceTheSunHUD : MonoBehaviour
 
 	float mIntroFadeStart = float.MinValue;
 
-	const float INTRO_FADE_TIME = 1f;
 	static RaceTheSunHUD mInstance;
 
 	void Awake()
@@ -50,16 +49,11 @@ public class RaceTheSunHUD : MonoBehaviour
 		player = newPlayer;
 	}
 
-	// A white flash that clears over INTRO_FADE_TIME when a round or the menu comes up. It is
-	// apart from the screen fades, so it neither replaces nor ends one.
+	// A white flash that clears over a second when a round or the menu comes up. It is apart
+	// from the screen fades, so it neither replaces nor ends one.
 	public void DoIntroFade()
 	{
 		mIntroFadeStart = Time.time;
-	}
-
-	public float IntroFadeAlpha()
-	{
-		return Envelope(Time.time - mIntroFadeStart, 0f, 0f, INTRO_FADE_TIME);
 	}
 
 	public void DoScreenFade(Color color, float fadeIn, float hold, float fadeOut, string id = null)
@@ -80,12 +74,6 @@ public class RaceTheSunHUD : MonoBehaviour
 			fading = false;
 			fadeId = null;
 		}
-	}
-
-	// How much of the fade colour covers the screen now, 0 to 1.
-	public float FadeAlpha()
-	{
-		return fading ? Envelope(Time.time - mFadeStart, mFadeIn, mFadeHold, mFadeOut) : 0f;
 	}
 
 	void Update()
