@@ -8,7 +8,4 @@ public class Diffusion : MonoBehaviour
 
 public enum DiffusionPlatform
 {
-	Twitter,
-	Facebook,
-	Email,
 }

@@ -2,7 +2,7 @@
 using System;
 
 namespace UnityEngine {
-	public enum AudioSpeakerMode { Raw = 0, Mono = 1, Stereo = 2, Quad = 3, Surround = 4, Mode5point1 = 5, Mode7point1 = 6, Prologic = 7 }
+	public enum AudioSpeakerMode { Stereo = 2 }
 
 	public static class AudioSettings {
 		public static AudioSpeakerMode speakerMode = AudioSpeakerMode.Stereo;
@@ -29,10 +29,8 @@ namespace UnityEngine {
 		public bool loop;
 		public int priority = 128;
 		public bool ignoreListenerVolume;
-		public bool mute;
 		[NonSerialized] bool mPlaying;
 		[NonSerialized] double mStartedAt;
-		[NonSerialized] float mStartTime;
 
 		[field: NonSerialized] public AudioClip lastOneShot { get; private set; }
 		[field: NonSerialized] public float lastOneShotVolume { get; private set; }
@@ -42,21 +40,16 @@ namespace UnityEngine {
 		public bool isPlaying {
 			get {
 				if (!mPlaying || clip == null) return false;
-				if (!loop && mStartTime + Elapsed >= clip.length) mPlaying = false;
+				if (!loop && Elapsed >= clip.length) mPlaying = false;
 				return mPlaying;
 			}
-		}
-		public float time {
-			get { return isPlaying ? (loop && clip.length > 0f ? (mStartTime + Elapsed) % clip.length : mStartTime + Elapsed) : mStartTime; }
-			set { mStartTime = value; mStartedAt = Time.sUnscaledTime; }
 		}
 		public void Play() {
 			if (clip == null) return;
 			mPlaying = true;
-			mStartTime = 0f;
 			mStartedAt = Time.sUnscaledTime;
 		}
-		public void Stop() { mPlaying = false; mStartTime = 0f; }
+		public void Stop() { mPlaying = false; }
 		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
 		public void PlayOneShot(AudioClip clip, float volumeScale) {
 			lastOneShot = clip;

@@ -5,7 +5,6 @@ namespace UnityEngine {
 	public static class EngineHost {
 		public static float fixedStep = 1f / 60f;
 		public static Exception lastException;
-		public static bool quitRequested { get { return Application.sQuit; } }
 
 		public static void Frame() { Engine.Frame(); }
 		public static void Frames(int n) { for (int i = 0; i < n; i++) Engine.Frame(); }
@@ -39,7 +38,6 @@ namespace UnityEngine {
 			PlayerPrefs.Reset();
 			Debug.sDebugBuild = false;
 			Application.sEditor = false;
-			Application.sQuit = false;
 			Application.sPlatform = RuntimePlatform.LinuxPlayer;
 			Random.InitState(0);
 			lastException = null;

@@ -18,9 +18,6 @@ namespace UnityEngine {
 			Engine.objects.Add(this);
 			Engine.Attach(this, mTransform, false);
 		}
-		public GameObject(string name, params Type[] components) : this(name) {
-			foreach (Type t in components) AddComponent(t);
-		}
 
 		public Transform transform { get { return mTransform; } }
 		public GameObject gameObject { get { return this; } }
@@ -63,28 +60,13 @@ namespace UnityEngine {
 			foreach (Component c in mComponents) if (c is T t) list.Add(t);
 			return list.ToArray();
 		}
-		public T GetComponentInChildren<T>(bool includeInactive = false) {
-			if (!includeInactive && !activeInHierarchy) return default(T);
-			T found = GetComponent<T>();
-			if (found != null) return found;
-			foreach (Transform child in mTransform.mChildren) {
-				found = child.mGameObject.GetComponentInChildren<T>(includeInactive);
-				if (found != null) return found;
-			}
-			return default(T);
-		}
 		public static GameObject Find(string name) {
 			foreach (GameObject go in Engine.objects)
 				if (go.mName == name && go.activeInHierarchy) return go;
 			return null;
 		}
 		public void SendMessage(string methodName) { Engine.Send(this, methodName, null, false, SendMessageOptions.RequireReceiver, false); }
-		public void SendMessage(string methodName, object value) { Engine.Send(this, methodName, value, true, SendMessageOptions.RequireReceiver, false); }
-		public void SendMessage(string methodName, SendMessageOptions options) { Engine.Send(this, methodName, null, false, options, false); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { Engine.Send(this, methodName, value, true, options, false); }
-		public void BroadcastMessage(string methodName) { Engine.Send(this, methodName, null, false, SendMessageOptions.RequireReceiver, true); }
-		public void BroadcastMessage(string methodName, object parameter) { Engine.Send(this, methodName, parameter, true, SendMessageOptions.RequireReceiver, true); }
 		public void BroadcastMessage(string methodName, SendMessageOptions options) { Engine.Send(this, methodName, null, false, options, true); }
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { Engine.Send(this, methodName, parameter, true, options, true); }
 	}
 }

@@ -2,12 +2,8 @@
 using System.Collections.Generic;
 
 namespace UnityEngine {
-	public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
-
 	public struct Touch {
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public TouchPhase phase { get; set; }
 		public float pressure { get; set; }
 		public float maximumPossiblePressure { get; set; }
 	}
@@ -23,14 +19,11 @@ namespace UnityEngine {
 		public static bool GetKey(KeyCode key) { return sHeld.Contains(key) || (key == KeyCode.Mouse0 && sMouseHeld); }
 		public static bool GetKeyDown(KeyCode key) { return sDown.Contains(key) || (key == KeyCode.Mouse0 && sMouseHeld && !sMousePrev); }
 		public static bool GetKeyUp(KeyCode key) { return sUp.Contains(key) || (key == KeyCode.Mouse0 && !sMouseHeld && sMousePrev); }
-		public static bool anyKey { get { return sHeld.Count > 0 || sMouseHeld; } }
 		public static bool anyKeyDown { get { return sDown.Count > 0 || (sMouseHeld && !sMousePrev); } }
 		public static string[] GetJoystickNames() { return (string[])sJoysticks.Clone(); }
 		public static Touch[] touches { get { return (Touch[])sTouches.Clone(); } }
-		public static int touchCount { get { return sTouches.Length; } }
 		public static Vector3 mousePosition { get { return sMouse; } }
 		public static bool GetMouseButton(int button) { return button == 0 ? sMouseHeld : GetKey(KeyCode.Mouse0 + button); }
-		public static bool GetMouseButtonDown(int button) { return button == 0 ? sMouseHeld && !sMousePrev : GetKeyDown(KeyCode.Mouse0 + button); }
 
 		// ---- host side ----
 		internal static void QueueDown(KeyCode k) { sPendingDown.Add(k); }

@@ -6,7 +6,7 @@ using System.Reflection;
 
 namespace UnityEngine {
 	internal sealed class Callbacks {
-		public MethodInfo Awake, Start, Update, LateUpdate, OnEnable, OnDisable, OnDestroy, OnGUI, OnRenderImage;
+		public MethodInfo Awake, Start, Update, OnEnable, OnDisable, OnDestroy, OnGUI, OnRenderImage;
 	}
 
 	internal static class Engine {
@@ -37,7 +37,7 @@ namespace UnityEngine {
 			if (!sCallbacks.TryGetValue(t, out Callbacks cb)) {
 				cb = new Callbacks {
 					Awake = FindMethod(t, "Awake", 0), Start = FindMethod(t, "Start", 0), Update = FindMethod(t, "Update", 0),
-					LateUpdate = FindMethod(t, "LateUpdate", 0), OnEnable = FindMethod(t, "OnEnable", 0), OnDisable = FindMethod(t, "OnDisable", 0),
+					OnEnable = FindMethod(t, "OnEnable", 0), OnDisable = FindMethod(t, "OnDisable", 0),
 					OnDestroy = FindMethod(t, "OnDestroy", 0), OnGUI = FindMethod(t, "OnGUI", 0), OnRenderImage = FindMethod(t, "OnRenderImage", 2)
 				};
 				sCallbacks[t] = cb;
@@ -351,8 +351,6 @@ namespace UnityEngine {
 			foreach (MonoBehaviour mb in snapshot)
 				if (mb.mOn && mb.mStarted && !mb.mDestroyed) Call(CallbacksOf(mb.GetType()).Update, mb);
 			RunCoroutines();
-			foreach (MonoBehaviour mb in snapshot)
-				if (mb.mOn && mb.mStarted && !mb.mDestroyed) Call(CallbacksOf(mb.GetType()).LateUpdate, mb);
 			Render();
 			GUI.BeginPass();
 			foreach (MonoBehaviour mb in behaviours.ToArray())

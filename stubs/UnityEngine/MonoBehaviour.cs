@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine (UnityEngine): MonoBehaviour, coroutines and yield instructions.
-using System;
 using System.Collections;
 using System.Reflection;
 
@@ -20,8 +19,6 @@ namespace UnityEngine {
 			return Engine.StartCoroutine(this, routine, methodName);
 		}
 		public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, co => co.mMethodName == methodName); }
-		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, co => co.mRoutine == routine); }
-		public void StopCoroutine(Coroutine routine) { Engine.StopCoroutines(this, co => co == routine); }
 		public void StopAllCoroutines() { Engine.StopCoroutines(this, co => true); }
 
 	}

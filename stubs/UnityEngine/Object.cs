@@ -1,8 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): Object (identity, null semantics, Destroy, Instantiate, FindObjectOfType).
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine {
 	public class Object {
@@ -12,7 +9,6 @@ namespace UnityEngine {
 		internal string mName = "";
 
 		public virtual string name { get { return mName; } set { mName = value; } }
-		public int GetInstanceID() { return mInstanceId; }
 
 		public static implicit operator bool(Object o) { return !ReferenceEquals(o, null) && !o.mDestroyed; }
 		public static bool operator ==(Object a, Object b) {
@@ -42,8 +38,6 @@ namespace UnityEngine {
 		}
 		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 
-		public static Object Instantiate(Object original) { return Engine.Clone(original, null, null); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Engine.Clone(original, position, rotation); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original, null, null); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Engine.Clone(original, position, rotation); }
 

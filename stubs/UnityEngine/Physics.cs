@@ -10,7 +10,6 @@ namespace UnityEngine {
 		public Vector3 point, normal;
 		public float distance;
 		public Collider collider;
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
 	}
 
 	public class ControllerColliderHit {
@@ -45,10 +44,8 @@ namespace UnityEngine {
 		public Vector3 center;
 		public bool detectCollisions = true;
 		[NonSerialized] Vector3 mVelocity;
-		[NonSerialized] bool mGrounded;
 		[NonSerialized] HashSet<Collider> mTriggers = new HashSet<Collider>();
 		public Vector3 velocity { get { return mVelocity; } }
-		public bool isGrounded { get { return mGrounded; } }
 
 		public override Bounds bounds {
 			get {
@@ -128,7 +125,6 @@ namespace UnityEngine {
 			}
 			Vector3 displacement = box.center - start;
 			t.position += displacement;
-			mGrounded = (flags & CollisionFlags.Below) != 0;
 			mVelocity = Time.deltaTime > 0f ? displacement / Time.deltaTime : Vector3.zero;
 			// The contact point lies beside where the move ended, as the callback sees the controller there.
 			for (int n = 0; n < hits.Count; n++) {
@@ -144,11 +140,6 @@ namespace UnityEngine {
 				c.SendMessage("OnTriggerEnter", this, SendMessageOptions.DontRequireReceiver);
 				if (this && c) SendMessage("OnTriggerEnter", c, SendMessageOptions.DontRequireReceiver);
 			}
-			foreach (Collider c in mTriggers) {
-				if (now.Contains(c) || !c || !this) continue;
-				c.SendMessage("OnTriggerExit", this, SendMessageOptions.DontRequireReceiver);
-				if (this && c) SendMessage("OnTriggerExit", c, SendMessageOptions.DontRequireReceiver);
-			}
 			mTriggers = now;
 			return flags;
 		}
@@ -161,7 +152,6 @@ namespace UnityEngine {
 		public const int AllLayers = -1;
 		static readonly bool[,] sIgnore = new bool[32, 32];
 
-		public static void IgnoreLayerCollision(int layer1, int layer2) { IgnoreLayerCollision(layer1, layer2, true); }
 		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore) { sIgnore[layer1, layer2] = sIgnore[layer2, layer1] = ignore; }
 		public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return sIgnore[layer1, layer2]; }
 		internal static void Reset() { Array.Clear(sIgnore); gravity = new Vector3(0f, -9.81f, 0f); }
@@ -205,17 +195,11 @@ namespace UnityEngine {
 			return found;
 		}
 
-		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = AllLayers) {
-			return Cast(origin, direction, 0f, out RaycastHit hit, maxDistance, layerMask);
-		}
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = AllLayers) {
 			return Cast(origin, direction, 0f, out hitInfo, maxDistance, layerMask);
 		}
 		public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = AllLayers) {
 			return Cast(ray.origin, ray.direction, 0f, out RaycastHit hit, maxDistance, layerMask);
-		}
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = AllLayers) {
-			return Cast(ray.origin, ray.direction, 0f, out hitInfo, maxDistance, layerMask);
 		}
 		public static bool Linecast(Vector3 start, Vector3 end, int layerMask = AllLayers) {
 			return Cast(start, end - start, 0f, out RaycastHit hit, (end - start).magnitude, layerMask);

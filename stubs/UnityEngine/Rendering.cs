@@ -5,7 +5,7 @@ using System.IO;
 using System.IO.Compression;
 
 namespace UnityEngine {
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+	public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
 
 	public sealed class Shader : Object {
 		public static Shader Find(string name) { return new Shader { mName = name }; }
@@ -29,13 +29,10 @@ namespace UnityEngine {
 		}
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 		// An unset colour reads as white, the usual default of a shader colour property.
 		public Color GetColor(string name) { return mColors.TryGetValue(name, out Color c) ? c : Color.white; }
 		public void SetColor(string name, Color value) { mColors[name] = value; }
-		public float GetFloat(string name) { return mFloats.TryGetValue(name, out float f) ? f : 0f; }
 		public void SetFloat(string name, float value) { mFloats[name] = value; }
-		public Texture GetTexture(string name) { return mTextures.TryGetValue(name, out Texture t) ? t : null; }
 		public void SetTexture(string name, Texture value) { mTextures[name] = value; }
 		public Vector2 GetTextureOffset(string name) { return mOffsets.TryGetValue(name, out Vector2 v) ? v : Vector2.zero; }
 		public void SetTextureOffset(string name, Vector2 value) { mOffsets[name] = value; }
@@ -62,10 +59,6 @@ namespace UnityEngine {
 			this.format = format;
 			mPixels = new Color[width * height];
 		}
-		public override int width { get { return mWidth; } set { } }
-		public override int height { get { return mHeight; } set { } }
-		int Index(int x, int y) { return Mathf.Clamp(y, 0, mHeight - 1) * mWidth + Mathf.Clamp(x, 0, mWidth - 1); }
-		public Color GetPixel(int x, int y) { return mPixels[Index(x, y)]; }
 		public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < mWidth && y < mHeight) mPixels[y * mWidth + x] = c; }
 		// Nothing is drawn headless, so the screen reads as black.
 		public void ReadPixels(Rect source, int destX, int destY) {
@@ -126,19 +119,11 @@ namespace UnityEngine {
 
 	public static class Graphics {
 		public static Material lastBlitMaterial { get; private set; }
-		public static void Blit(Texture source, RenderTexture dest) { Blit(source, dest, null); }
 		public static void Blit(Texture source, RenderTexture dest, Material mat) {
 			if (dest != null && source != null) { dest.mWidth = source.width; dest.mHeight = source.height; }
 			lastBlitMaterial = mat;
 		}
 		internal static void Reset() { lastBlitMaterial = null; }
-	}
-
-	public sealed class Mesh : Object { }
-
-	public sealed class MeshFilter : Component {
-		public Mesh sharedMesh;
-		public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
 	}
 
 	public class Renderer : Component {
@@ -150,14 +135,9 @@ namespace UnityEngine {
 			get { return mShared.Length > 0 ? mShared[0] : null; }
 			set { if (mShared.Length == 0) mShared = new Material[1]; mShared[0] = value; }
 		}
-		public Material[] sharedMaterials { get { return (Material[])mShared.Clone(); } set { mShared = (Material[])value.Clone(); } }
 		public Material material {
 			get { return mShared.Length > 0 ? Own(0) : null; }
 			set { sharedMaterial = value; Own(0); }
-		}
-		public Material[] materials {
-			get { Material[] all = new Material[mShared.Length]; for (int i = 0; i < all.Length; i++) all[i] = Own(i); return all; }
-			set { sharedMaterials = value; for (int i = 0; i < mShared.Length; i++) Own(i); }
 		}
 		Material Own(int i) {
 			if (mOwned.Length != mShared.Length) Array.Resize(ref mOwned, mShared.Length);
@@ -177,7 +157,6 @@ namespace UnityEngine {
 
 	public class Camera : Behaviour {
 		public float fieldOfView = 60f;
-		public float depth;
 		float mAspect = -1f;
 		public float aspect { get { return mAspect > 0f ? mAspect : Screen.width / (float)Screen.height; } set { mAspect = value; } }
 		public static Camera main {
@@ -191,14 +170,9 @@ namespace UnityEngine {
 
 	public class TextMesh : Component {
 		public string text = "";
-		public Color color = Color.white;
 	}
 
 	public class ParticleSystem : Component {
-		[NonSerialized] bool mPlaying;
-		public bool isPlaying { get { return mPlaying; } }
-		public void Play(bool withChildren = true) { mPlaying = true; }
-		public void Stop(bool withChildren = true) { mPlaying = false; }
 	}
 
 	public static class RenderSettings {
@@ -214,14 +188,11 @@ namespace UnityEngine {
 		public static int vSyncCount = 1;
 		static int sLevel = 5;
 		public static int GetQualityLevel() { return sLevel; }
-		public static void SetQualityLevel(int index) { sLevel = Mathf.Clamp(index, 0, 5); }
-		public static void SetQualityLevel(int index, bool applyExpensiveChanges) { SetQualityLevel(index); }
 		internal static void Reset() { shadowDistance = 150f; vSyncCount = 1; sLevel = 5; }
 	}
 
 	public struct Resolution {
 		public int width, height, refreshRate;
-		public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
 	}
 
 	public static class Screen {
@@ -241,7 +212,6 @@ namespace UnityEngine {
 			sActive = null;
 			return true;
 		}
-		public static void Label(Rect position, string text) { }
 		internal static void Click(string text) { sPending = text; }
 		internal static void BeginPass() { sActive = sPending; sPending = null; }
 		internal static void EndPass() { sActive = null; }

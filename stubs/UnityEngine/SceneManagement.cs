@@ -3,7 +3,6 @@ namespace UnityEngine {
 	public class AsyncOperation : YieldInstruction {
 		internal bool mDone;
 		public bool isDone { get { return mDone; } }
-		public float progress { get { return mDone ? 1f : 0f; } }
 	}
 }
 
@@ -12,7 +11,6 @@ namespace UnityEngine.SceneManagement {
 
 	public static class SceneManager {
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { return new AsyncOperation { mDone = true }; }
-		public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { }
 		public static bool UnloadScene(string sceneName) { return true; }
 	}
 }

@@ -8,29 +8,15 @@ using System.Text;
 namespace UnityEngine {
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
 
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+	public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
-	public enum SystemLanguage {
-		Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish,
-		French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian,
-		Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian,
-		Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
-	}
+	public enum SystemLanguage { English = 10 }
 
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute {
 		public AddComponentMenu(string menuName) { }
-		public AddComponentMenu(string menuName, int order) { }
-	}
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute {
-		public RequireComponent(Type requiredComponent) { }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2) { }
 	}
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-	[AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
 
 	public static class Time {
 		internal static double sTime, sUnscaledTime;
@@ -42,7 +28,6 @@ namespace UnityEngine {
 		public static float timeSinceLevelLoad { get { return (float)sTime; } }
 		public static float realtimeSinceStartup { get { return (float)sUnscaledTime; } }
 		public static float deltaTime { get { return sDelta; } }
-		public static float unscaledDeltaTime { get { return EngineHost.fixedStep; } }
 		public static int frameCount { get { return sFrame; } }
 		internal static void Advance(float step) {
 			sDelta = step * timeScale;
@@ -58,22 +43,18 @@ namespace UnityEngine {
 		public static bool isDebugBuild { get { return sDebugBuild; } }
 		static string Text(object message) { return message == null ? "Null" : message.ToString(); }
 		public static void Log(object message) { Console.Out.WriteLine(Text(message)); }
-		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { Console.Out.WriteLine("Warning: " + Text(message)); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { Console.Out.WriteLine("Error: " + Text(message)); }
-		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogException(Exception exception) {
 			string trace = exception.StackTrace ?? "";
 			int nl = trace.IndexOf('\n');
 			Console.Out.WriteLine("Exception: " + exception.GetType().Name + ": " + exception.Message + " " + (nl >= 0 ? trace.Substring(0, nl) : trace).Trim());
 		}
-		public static void LogException(Exception exception, Object context) { LogException(exception); }
 	}
 
 	public static class Application {
 		internal static string sDataPath;
-		internal static bool sEditor, sQuit;
+		internal static bool sEditor;
 		internal static RuntimePlatform sPlatform = RuntimePlatform.LinuxPlayer;
 		public static string persistentDataPath {
 			get {
@@ -85,9 +66,6 @@ namespace UnityEngine {
 		public static string dataPath { get { return AppContext.BaseDirectory.Replace('\\', '/').TrimEnd('/') + "/Game_Data"; } }
 		public static RuntimePlatform platform { get { return sPlatform; } }
 		public static bool isEditor { get { return sEditor; } }
-		public static bool isPlaying { get { return true; } }
-		public static void Quit() { sQuit = true; }
-		public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
 	}
 
 	public static class PlayerPrefs {
@@ -122,14 +100,6 @@ namespace UnityEngine {
 			return sb.ToString();
 		}
 
-		public static int GetInt(string key, int defaultValue = 0) { return Prefs.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
-		public static void SetInt(string key, int value) { Prefs[key] = value; }
-		public static float GetFloat(string key, float defaultValue = 0f) { return Prefs.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
-		public static void SetFloat(string key, float value) { Prefs[key] = value; }
-		public static string GetString(string key, string defaultValue = "") { return Prefs.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
-		public static void SetString(string key, string value) { Prefs[key] = value ?? ""; }
-		public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
-		public static void DeleteKey(string key) { Prefs.Remove(key); }
 		public static void DeleteAll() { Prefs.Clear(); }
 		public static void Save() {
 			StringBuilder sb = new StringBuilder();

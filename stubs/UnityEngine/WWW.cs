@@ -9,7 +9,6 @@ namespace UnityEngine {
 	public sealed class WWWForm {
 		readonly List<KeyValuePair<string, string>> mFields = new List<KeyValuePair<string, string>>();
 		public void AddField(string fieldName, string value) { mFields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
-		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
 		public byte[] data {
 			get {
 				StringBuilder sb = new StringBuilder();
@@ -22,14 +21,13 @@ namespace UnityEngine {
 		}
 	}
 
-	public sealed class WWW : IDisposable {
+	public sealed class WWW {
 		static readonly HttpClient sClient = new HttpClient();
 		readonly string mUrl;
 		volatile bool mDone;
 		byte[] mBytes = new byte[0];
 		string mError;
 
-		public WWW(string url) : this(url, null, null) { }
 		public WWW(string url, WWWForm form) : this(url, form.data, "application/x-www-form-urlencoded") { }
 		WWW(string url, byte[] postData, string contentType) {
 			mUrl = url;
@@ -38,9 +36,7 @@ namespace UnityEngine {
 
 		public bool isDone { get { return mDone; } }
 		public string error { get { return mDone ? mError : null; } }
-		public byte[] bytes { get { return mDone ? mBytes : new byte[0]; } }
 		public string text { get { return mDone ? Encoding.UTF8.GetString(mBytes) : ""; } }
-		public void Dispose() { }
 
 		static Uri Map(string url) {
 			UriBuilder b = new UriBuilder(url);

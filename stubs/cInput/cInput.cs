@@ -54,11 +54,6 @@ public static class cInput
 		return Any(name, 1);
 	}
 
-	public static bool GetButtonUp(string name)
-	{
-		return Any(name, 2);
-	}
-
 	/// <summary>-1, 0 or 1 from the keys of the axis's two inputs.</summary>
 	public static float GetAxis(string axisName)
 	{
