@@ -10,7 +10,6 @@ using UnityStandardAssets.ImageEffects;
 public class Scene
 {
 	public GameState gameState;
-	public NGUIManager gui;
 	GameObject prefabs;
 
 	public static Scene Build()
@@ -29,7 +28,7 @@ public class Scene
 		mainCamera.AddComponent<Antialiasing>();
 		mainCamera.transform.position = new Vector3(-60f, 20f, 0f);
 
-		scene.gui = BuildUI(scene);
+		BuildUI();
 
 		GameObject vrCamera = new GameObject("VRUICamera");
 		vrCamera.AddComponent<Camera>();
@@ -58,9 +57,7 @@ public class Scene
 		gs.vrRearViewBlock = rearViewBlock;
 		gs.mGroundObject = ground;
 		gs.mHorizonRoot = new GameObject("HorizonRoot");
-		gs.mHorizon = Child(gs.mHorizonRoot, "Horizon");
 		gs.introTitleText = new GameObject("IntroTitle").AddComponent<TextMesh>();
-		gs.spawnTemplateObjRoot = scene.prefabs.transform;
 		gs.DiffusionObj = new GameObject("Diffusion").AddComponent<Diffusion>();
 		gs.mStatsLogic = stateObj.AddComponent<PlayerStats>();
 		gs.mAssetLibrary = stateObj.AddComponent<GameEventAssetLibrary>();
@@ -85,7 +82,7 @@ public class Scene
 		return scene;
 	}
 
-	static NGUIManager BuildUI(Scene scene)
+	static void BuildUI()
 	{
 		GameObject cam = new GameObject("NGUICamera");
 		cam.AddComponent<Camera>();
@@ -111,7 +108,6 @@ public class Scene
 		gameHud.portalIndicatorObj = Child(hud, "PortalIndicator");
 		gameHud.pauseObj = Child(hud, "Pause");
 		gui.gameHUD = gameHud;
-		return gui;
 	}
 
 	MusicGenerator BuildMusicGenerator()
@@ -130,9 +126,7 @@ public class Scene
 			music.allStageMelodyInfo[i] = new StageMelodyInfo();
 			music.allStageMelodyInfo[i].mMusicTrack = Clip("Stage" + i, 16f);
 		}
-		music.NoteSequenceLength = 8;
 		music.ChunkSubdivisions = 4;
-		music.RandomNoteFrequency = 4;
 		return music;
 	}
 
@@ -167,7 +161,6 @@ public class Scene
 		player.defaultTexture = new Texture2D(4, 4);
 
 		GameObject cameraPivot = Child(ship, "PlayerCameraPivot");
-		player.mCameraPivot = cameraPivot.transform;
 		player.mCameraRoot = Child(cameraPivot, "PlayerCameraRoot").transform;
 		player.engineAudioSource = ship.AddComponent<AudioSource>();
 

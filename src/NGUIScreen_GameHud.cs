@@ -6,9 +6,6 @@ using UnityEngine;
 /// </summary>
 public class NGUIScreen_GameHud : MonoBehaviour
 {
-	// Seconds a points popup stays up; points gained meanwhile add to its total.
-	const float POINTS_POPUP_TIME = 1.5f;
-
 	public UILabel messageLabel;
 	public UILabel scoreLabel;
 	public UILabel multiplierLabel;
@@ -22,9 +19,8 @@ public class NGUIScreen_GameHud : MonoBehaviour
 	[System.NonSerialized] public bool jumpButtonVisible;
 	[System.NonSerialized] public string abilities = string.Empty;
 	[System.NonSerialized] public int triComboPips;
+	// The points of the last popup.
 	[System.NonSerialized] public int lastPoints;
-	[System.NonSerialized] public int pointsPopupTotal;
-	float mLastPointsTime = float.MinValue;
 
 	public void ActivatePause()
 	{
@@ -63,8 +59,6 @@ public class NGUIScreen_GameHud : MonoBehaviour
 		Player player = GameState.Instance().mPlayer;
 		triComboPips = player != null ? player.TriComboCount() : 0;
 		lastPoints = 0;
-		pointsPopupTotal = 0;
-		mLastPointsTime = float.MinValue;
 		OnUpdateJumpVisibility();
 	}
 
@@ -82,12 +76,6 @@ public class NGUIScreen_GameHud : MonoBehaviour
 
 	public void AddPoints(int points)
 	{
-		if (Time.time - mLastPointsTime > POINTS_POPUP_TIME)
-		{
-			pointsPopupTotal = 0;
-		}
 		lastPoints = points;
-		pointsPopupTotal += points;
-		mLastPointsTime = Time.time;
 	}
 }

@@ -20,11 +20,6 @@ public class SpawnObjectScriptBase : MonoBehaviour
 		}
 	}
 
-	void Awake()
-	{
-		mMyTransform = transform;
-	}
-
 	public virtual bool IsDynamic() { return false; }
 
 	/// <summary>

@@ -203,13 +203,13 @@ public class PickupsAndStatsTests
 		GameState gs = TestScene.Start();
 		NGUIScreen_GameOver over = NGUIManager.Instance().screen_GameOver;
 		long best = Crash(gs, 120);
-		Assert.Contains("Method of death", over.deathMessage);
-		Assert.Contains("Block", over.deathMessage);
-		Assert.True(over.newHighscore);
+		Assert.Contains("Method of death", over.deathMessageLabel.text);
+		Assert.Contains("Block", over.deathMessageLabel.text);
+		Assert.True(over.newHighscoreObj.activeSelf);
 		Assert.Equal(best, SaveGame.GetLong("BasicHighscore"));
 
 		Crash(gs, 60);
-		Assert.False(over.newHighscore);
+		Assert.False(over.newHighscoreObj.activeSelf);
 		gs = TestScene.Start(true);
 		long daily, allTime;
 		Assert.True(SaveGame.GetLocalScoresForLevel("Basic", out daily, out allTime));

@@ -99,7 +99,7 @@ public class SunAndMusicTests
 		}, 12000));
 		Assert.True(gs.sunPivot.SunIsSet());
 		Assert.Equal(1, gs.mStatsLogic.GetStat(gs.mStats, PlayerStatType.SunsetsReached, false));
-		Assert.Equal("The sun went down and you ran out of solar energy.", NGUIManager.Instance().screen_GameOver.deathMessage);
+		Assert.Equal("The sun went down and you ran out of solar energy.", NGUIManager.Instance().screen_GameOver.deathMessageLabel.text);
 		Assert.EndsWith(" Sundown GameOver ", clips);
 		Assert.Equal(clips.IndexOf("Sundown"), clips.LastIndexOf("Sundown"));
 		Assert.Null(EngineHost.lastException);
