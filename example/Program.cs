@@ -24,69 +24,79 @@ public static class Program
 		string line;
 		while ((line = Console.ReadLine()) != null)
 		{
-			string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-			if (words.Length == 0)
+			if (!Command(gs, line))
 			{
-				continue;
-			}
-			string arg = words.Length > 1 ? words[1] : string.Empty;
-			int frames = 1;
-			switch (words[0])
-			{
-			case "frames":
-				int.TryParse(arg, out frames);
-				break;
-			case "key":
-				EngineHost.TapKey(ParseKey(arg));
-				frames = 2;
-				break;
-			case "hold":
-				EngineHost.KeyDown(ParseKey(arg));
-				break;
-			case "release":
-				EngineHost.KeyUp(ParseKey(arg));
-				break;
-			case "play":
-				WorldInfo world = gs.FindGameModeByFilename(arg);
-				if (world == null)
-				{
-					Console.WriteLine("no game mode " + arg);
-					continue;
-				}
-				gs.EnterGameMode(world, null, null);
-				frames = 10;
-				break;
-			case "restart":
-				gs.NotifyPlayerRestart();
-				break;
-			case "pause":
-				gs.TogglePause();
-				break;
-			case "menu":
-				// In the editor, its exit button; elsewhere the menu button.
-				if (gs.mCurrentState == CurrentGameState.GS_EditMode)
-				{
-					gs.EndEditMode();
-				}
-				else
-				{
-					gs.GotoLaunchScreen(true);
-				}
-				break;
-			case "edit":
-				gs.NotifyPlayerEditMode();
-				break;
-			case "quit":
-				gs.OnApplicationQuit();
 				return;
-			default:
-				Console.WriteLine(Usage);
-				continue;
 			}
-			EngineHost.Frames(frames);
-			PrintStatus(gs);
 		}
 		gs.OnApplicationQuit();
+	}
+
+	/// <summary>Runs one typed command, then prints the status; false once the game quits.</summary>
+	public static bool Command(GameState gs, string line)
+	{
+		string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0)
+		{
+			return true;
+		}
+		string arg = words.Length > 1 ? words[1] : string.Empty;
+		int frames = 1;
+		switch (words[0])
+		{
+		case "frames":
+			int.TryParse(arg, out frames);
+			break;
+		case "key":
+			EngineHost.TapKey(ParseKey(arg));
+			frames = 2;
+			break;
+		case "hold":
+			EngineHost.KeyDown(ParseKey(arg));
+			break;
+		case "release":
+			EngineHost.KeyUp(ParseKey(arg));
+			break;
+		case "play":
+			WorldInfo world = gs.FindGameModeByFilename(arg);
+			if (world == null)
+			{
+				Console.WriteLine("no game mode " + arg);
+				return true;
+			}
+			gs.EnterGameMode(world, null, null);
+			frames = 10;
+			break;
+		case "restart":
+			gs.NotifyPlayerRestart();
+			break;
+		case "pause":
+			gs.TogglePause();
+			break;
+		case "menu":
+			// In the editor, its exit button; elsewhere the menu button.
+			if (gs.mCurrentState == CurrentGameState.GS_EditMode)
+			{
+				gs.EndEditMode();
+			}
+			else
+			{
+				gs.GotoLaunchScreen(true);
+			}
+			break;
+		case "edit":
+			gs.NotifyPlayerEditMode();
+			break;
+		case "quit":
+			gs.OnApplicationQuit();
+			return false;
+		default:
+			Console.WriteLine(Usage);
+			return true;
+		}
+		EngineHost.Frames(frames);
+		PrintStatus(gs);
+		return true;
 	}
 
 	static KeyCode ParseKey(string name)

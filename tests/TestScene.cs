@@ -54,6 +54,12 @@ public static class TestScene
 		return condition();
 	}
 
+	/// <summary>Types one command into the example program; what it printed.</summary>
+	public static string Type(GameState gs, string line)
+	{
+		return CaptureLog(() => Program.Command(gs, line));
+	}
+
 	public static string CaptureLog(Action action)
 	{
 		TextWriter old = Console.Out;
