@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -8,11 +9,17 @@ using UnityEngine;
 /// </summary>
 public static class Program
 {
-	const string Usage = "commands: frames N | key K | hold K | release K | play <file> | restart | pause | menu | edit | quit";
+	const string Usage = "commands: frames N | key K | hold K | release K | play <file> | restart | pause | menu | edit"
+		+ " | options | music N | sfx N | stats on|off | leaderboard <file> | click <button> | pad [name] | stick V"
+		+ " | touch [x y] | touchmode | vr on|off | quit";
 
 	public static void Main(string[] args)
 	{
 		Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+		if (Array.IndexOf(args, "android") >= 0)
+		{
+			EngineHost.SetPlatform(RuntimePlatform.Android);
+		}
 		Scene scene = Scene.Build();
 		GameState gs = scene.gameState;
 		for (int i = 0; i < 1200 && !GameState.loadSequenceDone; i++)
@@ -87,6 +94,64 @@ public static class Program
 		case "edit":
 			gs.NotifyPlayerEditMode();
 			break;
+		case "options":
+			NGUIManager.Instance().screen_Launch.OnOptions();
+			break;
+		case "music":
+		case "sfx":
+			int percent;
+			int.TryParse(arg, out percent);
+			if (words[0] == "music")
+			{
+				NGUIManager.Instance().screen_Options.OnMusicVolume(percent);
+			}
+			else
+			{
+				NGUIManager.Instance().screen_Options.OnSfxVolume(percent);
+			}
+			break;
+		case "stats":
+			NGUIManager.Instance().screen_Options.OnSendStats(arg == "on");
+			break;
+		case "leaderboard":
+			WorldInfo board = gs.FindGameModeByFilename(arg);
+			if (board == null)
+			{
+				Console.WriteLine("no game mode " + arg);
+				return true;
+			}
+			NGUIManager.Instance().screen_Launch.OnLeaderboards(board);
+			break;
+		case "click":
+			EngineHost.ClickButton(arg);
+			break;
+		case "pad":
+			// Plugged in, or unplugged with no name; the game polls for it every 30 frames.
+			EngineHost.SetJoystickNames(arg.Length > 0 ? new string[] { arg } : new string[0]);
+			frames = 30;
+			break;
+		case "stick":
+			// The pad's left stick, sideways: "Joy Axis 1" in the pad profiles.
+			float stick;
+			float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out stick);
+			EngineHost.SetAxis("Joy Axis 1", stick);
+			break;
+		case "touch":
+			// A finger on the screen, which the player also reports as the left mouse button; none lifts it.
+			string[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			float x = 0f, y = 0f;
+			bool down = xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+				&& float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y);
+			EngineHost.SetTouches(down ? new Touch[] { new Touch { position = new Vector2(x, y), pressure = 1f, maximumPossiblePressure = 1f } } : new Touch[0]);
+			EngineHost.SetMouse(new Vector3(x, y, 0f), down);
+			break;
+		case "touchmode":
+			gs.ToggleIOSTouchControls();
+			Console.WriteLine("touch mode " + gs.currentIOSTouchMode);
+			break;
+		case "vr":
+			gs.SetVREnabled(arg == "on");
+			break;
 		case "quit":
 			gs.OnApplicationQuit();
 			return false;
@@ -113,9 +178,39 @@ public static class Program
 	static void PrintStatus(GameState gs)
 	{
 		Player player = gs.mPlayer;
-		string round = player && player.roundStats != null
-			? " score " + player.Score() + " distance " + (int)player.Distance() + " region " + player.Stage()
-			: string.Empty;
-		Console.WriteLine("[" + gs.mCurrentState + "]" + round);
+		NGUIManager ui = NGUIManager.Instance();
+		string status = "[" + gs.mCurrentState + "]";
+		if (player && player.roundStats != null)
+		{
+			status += " score " + player.Score() + " distance " + (int)player.Distance() + " region " + player.Stage();
+		}
+		if (ui.gameHUD.hudMsgObj.activeInHierarchy)
+		{
+			status += " message: " + ui.gameHUD.messageLabel.text;
+		}
+		FPS_Display fps = UnityEngine.Object.FindObjectOfType<FPS_Display>();
+		if (fps)
+		{
+			status += " fps " + fps.display.text;
+		}
+		if (ui.screen_Launch.newVersionObj.activeInHierarchy)
+		{
+			status += " (a new version is available)";
+		}
+		if (ui.screen_Options.gameObject.activeSelf)
+		{
+			status += " options: music " + (int)(gs.mOptions.mMusicVolume * 100f) + " sfx " + (int)(gs.mOptions.mSfXVolume * 100f)
+				+ " stats " + (SaveGame.GetInt("send_stats", 0) == 1 ? "on" : "off");
+		}
+		if (ui.screen_Leaderboards.gameObject.activeSelf)
+		{
+			NGUIScreen_Leaderboards board = ui.screen_Leaderboards;
+			status += " leaderboard " + board.worldInfo.localFile.name + ": " + (board.rows.Count > 0 ? string.Join(", ", board.rows) : "no scores");
+		}
+		if (ui.screen_GameOver.gameObject.activeSelf)
+		{
+			status += " game over: " + ui.screen_GameOver.deathMessageLabel.text.Replace("\n", " ");
+		}
+		Console.WriteLine(status);
 	}
 }

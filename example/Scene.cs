@@ -76,6 +76,11 @@ public class Scene
 		gs.mMusicGeneratorPrefab = scene.BuildMusicGenerator();
 		gs.mPlayerPrefab = new Player[] { scene.BuildPlayer() };
 
+		// The rendering test's on-screen buttons, with a blank building to add.
+		GameObject building = scene.Prefab("Building");
+		Mesh(building, null);
+		new GameObject("PerformanceTester").AddComponent<PerformanceTester>().buildingPrefabs = new GameObject[] { building };
+
 		GameObject parse = scene.Prefab("ParseInitializer");
 		parse.AddComponent<ParseInitializeBehaviour>();
 		EngineHost.RegisterResource("ParseInitializer", parse);
@@ -91,6 +96,7 @@ public class Scene
 		gui.dialogObj = Child(cam, "Dialog");
 		gui.userWorldMsgObj = Child(cam, "UserWorldMsg");
 		gui.screen_Launch = Child(cam, "Launch").AddComponent<NGUIScreen_Launch>();
+		gui.screen_Launch.newVersionObj = Child(gui.screen_Launch.gameObject, "NewVersion");
 		gui.screen_Objectives = Child(cam, "Objectives").AddComponent<NGUIScreen_Objectives>();
 		gui.screen_Worlds = Child(cam, "Worlds").AddComponent<NGUIScreen_Worlds>();
 		gui.screen_Leaderboards = Child(cam, "Leaderboards").AddComponent<NGUIScreen_Leaderboards>();
@@ -107,6 +113,8 @@ public class Scene
 		gameHud.multiplierLabel = Label(hud, "Multiplier");
 		gameHud.portalIndicatorObj = Child(hud, "PortalIndicator");
 		gameHud.pauseObj = Child(hud, "Pause");
+		UILabel fps = Label(hud, "FPS");
+		fps.gameObject.AddComponent<FPS_Display>().display = fps;
 		gui.gameHUD = gameHud;
 	}
 
@@ -140,6 +148,7 @@ public class Scene
 		ship.AddComponent<TrailTwist>();
 		ship.AddComponent<PlaneShadow>();
 		Player player = ship.AddComponent<Player>();
+		ship.AddComponent<NotifyOnDestroy>();
 
 		GameObject pivot = Child(ship, "ShipPivot");
 		player.mShipPivot = pivot.transform;

@@ -1,8 +1,9 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
 /// The in-round HUD: score, multiplier, player message, pickup counts, tri combo pips and the
-/// popup of points gained.
+/// popup of points gained, and the in-world highscores the round's score has yet to pass.
 /// </summary>
 public class NGUIScreen_GameHud : MonoBehaviour
 {
@@ -21,6 +22,8 @@ public class NGUIScreen_GameHud : MonoBehaviour
 	[System.NonSerialized] public int triComboPips;
 	// The points of the last popup.
 	[System.NonSerialized] public int lastPoints;
+	[System.NonSerialized] public List<FloatingScoreData> inWorldScores = new List<FloatingScoreData>();
+	CurrentRoundStats mScoresRound;
 
 	public void ActivatePause()
 	{
@@ -60,6 +63,34 @@ public class NGUIScreen_GameHud : MonoBehaviour
 		triComboPips = player != null ? player.TriComboCount() : 0;
 		lastPoints = 0;
 		OnUpdateJumpVisibility();
+
+		// A portal detour goes on with the same round and its highscores.
+		GameState gs = GameState.Instance();
+		if (gs.roundStats != mScoresRound)
+		{
+			mScoresRound = gs.roundStats;
+			inWorldScores.Clear();
+			gs.StartCoroutine(gs.GetInWorldPlayerHighscores((scores) => inWorldScores = scores));
+		}
+	}
+
+	// Each highscore shows in the sky once, when the round's score first reaches it.
+	void Update()
+	{
+		Player player = GameState.Instance().mPlayer;
+		for (int i = inWorldScores.Count - 1; i >= 0; i--)
+		{
+			FloatingScoreData entry = inWorldScores[i];
+			if (player.Score() >= entry.score)
+			{
+				inWorldScores.RemoveAt(i);
+				player.AddSkyMessage(entry.displayText + entry.score.ToString("n0"), 3f);
+				if (entry.onPass != null)
+				{
+					entry.onPass();
+				}
+			}
+		}
 	}
 
 	// The pips fill up to TRI_COMBO_COUNT_MAX; the tri after a full row starts a new one, since

@@ -12,5 +12,10 @@ public class NGUIScreen_GameOver : MonoBehaviour
 	{
 		deathMessageLabel.text = message;
 		newHighscoreObj.SetActive(isNewHighscore);
+
+		// The picture of the crash, for the feed.
+		Player player = GameState.Instance().mPlayer;
+		player.CaptureDeathScreenshot();
+		player.WriteDeathScreenshot();
 	}
 }

@@ -41,8 +41,8 @@ public static class RTSInput
 	}
 
 	/// <summary>
-	/// Picks the profile of the last connected pad and binds its default mapping as each input's second key.
-	/// Axis entries ("Joy Axis 1-") are not keys and stay unbound.
+	/// Picks the profile of the last connected pad and binds its default mapping, a button or a stick
+	/// direction ("Joy Axis 1-"), as each input's second key.
 	/// </summary>
 	public static void TestForNewController()
 	{
@@ -53,12 +53,11 @@ public static class RTSInput
 
 		Dictionary<string, string> mapping = mProfile != null ? ControllerProfiles.GetDefaultMappingForProfile(mProfile) : null;
 		for (int i = 0; i < InputNames.Length; i++) {
-			KeyCode padKey = KeyCode.None;
-			string padInput;
-			if (mapping != null && mapping.TryGetValue(InputNames[i], out padInput) && Enum.IsDefined(typeof(KeyCode), padInput)) {
-				padKey = (KeyCode)Enum.Parse(typeof(KeyCode), padInput);
+			string padInput = null;
+			if (mapping != null) {
+				mapping.TryGetValue(InputNames[i], out padInput);
 			}
-			cInput.ChangeKey(InputNames[i], Keys[i], padKey);
+			cInput.ChangeKey(InputNames[i], Keys[i], padInput);
 		}
 		UpdateUIControllerStrings();
 	}

@@ -59,35 +59,22 @@ public class ControllerProfilesTests
 
 public class SceneToolsTests
 {
-	public class BuildingProbe : MonoBehaviour
-	{
-		public static List<Vector3> spawned = new List<Vector3>();
-		void Awake() { spawned.Add(transform.position); }
-	}
-
+	// The scene's rendering test buttons, clicked as the program does.
 	[Fact]
 	public void PerformanceTesterButtonsToggleFogAndAddBuildings()
 	{
-		TestScene.ResetEngine();
-		GameObject holder = new GameObject("Prefabs");
-		holder.SetActive(false);
-		GameObject building = new GameObject("Building");
-		building.transform.parent = holder.transform;
-		building.AddComponent<BuildingProbe>();
-		RenderSettings.fog = true;
-		PerformanceTester tester = new GameObject("Tester").AddComponent<PerformanceTester>();
-		tester.buildingPrefabs = new GameObject[] { building };
-		EngineHost.Frame();
-
-		EngineHost.ClickButton("Toggle Fog");
-		EngineHost.Frame();
-		Assert.False(RenderSettings.fog);
-
-		BuildingProbe.spawned.Clear();
-		EngineHost.ClickButton("Add 100 Buildings");
-		EngineHost.Frame();
-		Assert.Equal(100, BuildingProbe.spawned.Count);
-		Assert.All(BuildingProbe.spawned, p => Assert.True(p.x >= 0 && p.x < 3000 && p.z >= 0 && p.z < 3000 && p.y == 0));
+		GameState gs = TestScene.Start();
+		TestScene.Type(gs, "click Toggle Fog");
+		Assert.True(RenderSettings.fog);
+		TestScene.Type(gs, "click Add 100 Buildings");
+		int count = 0;
+		for (GameObject b; (b = GameObject.Find("Building(Clone)")) != null; count++)
+		{
+			Vector3 p = b.transform.position;
+			Assert.True(p.x >= 0 && p.x < 3000 && p.z >= 0 && p.z < 3000 && p.y == 0);
+			Object.DestroyImmediate(b);
+		}
+		Assert.Equal(100, count);
 	}
 
 	[Fact]
@@ -103,23 +90,13 @@ public class SceneToolsTests
 		Assert.Equal(Color.red, Graphics.lastBlitMaterial.GetColor("_Color"));
 	}
 
+	// The ship's copy says so when leaving the round destroys it.
 	[Fact]
 	public void NotifyOnDestroyLogsNameAndParent()
 	{
-		TestScene.ResetEngine();
-		GameObject parent = new GameObject("Parent");
-		GameObject child = new GameObject("Child");
-		child.transform.parent = parent.transform;
-		child.AddComponent<NotifyOnDestroy>();
-		GameObject root = new GameObject("Root");
-		root.AddComponent<NotifyOnDestroy>();
-		string log = TestScene.CaptureLog(() => {
-			Object.Destroy(child);
-			Object.Destroy(root);
-			EngineHost.Frame();
-		});
-		Assert.Contains("Object destroyed: Child parent: Parent", log);
-		Assert.Contains("Object destroyed: Root parent: " + System.Environment.NewLine, log);
+		GameState gs = TestScene.Start();
+		TestScene.Play(gs);
+		Assert.Contains("Object destroyed: PlayerShip(Clone) parent: " + System.Environment.NewLine, TestScene.Type(gs, "menu"));
 	}
 }
 

@@ -203,6 +203,8 @@ public class PickupsAndStatsTests
 		GameState gs = TestScene.Start();
 		NGUIScreen_GameOver over = NGUIManager.Instance().screen_GameOver;
 		long best = Crash(gs, 120);
+		// The game-over screen writes the picture of the crash for the feed.
+		Assert.Equal(new byte[] { 137, 80, 78, 71 }, System.IO.File.ReadAllBytes(GameState.ENDGAME_SCREENSHOT_PATH)[..4]);
 		Assert.Contains("Method of death", over.deathMessageLabel.text);
 		Assert.Contains("Block", over.deathMessageLabel.text);
 		Assert.True(over.newHighscoreObj.activeSelf);
@@ -308,7 +310,7 @@ public class PickupsAndStatsTests
 		AudioSource sound = Camera.main.GetComponent<AudioSource>();
 		Love(1);
 		Assert.Equal(1, gs.mStats.Level);
-		NGUIManager.Instance().screen_Options.gameObject.SetActive(true);
+		TestScene.Type(gs, "options");
 		foreach (KeyCode k in new[] { KeyCode.L, KeyCode.O, KeyCode.X, KeyCode.V, KeyCode.E })
 			Tap(k);
 		Assert.Equal(1, gs.mStats.Level);
@@ -328,7 +330,7 @@ public class PickupsAndStatsTests
 	static GameState StartAtLevel7()
 	{
 		GameState gs = TestScene.Start();
-		NGUIManager.Instance().screen_Options.gameObject.SetActive(true);
+		TestScene.Type(gs, "options");
 		Love(6);
 		Assert.Equal(7, gs.mStats.Level);
 		return gs;

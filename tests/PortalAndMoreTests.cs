@@ -101,7 +101,7 @@ public class PortalAndMoreTests
 	{
 		GameState gs = TestScene.Start();
 		Camera uiCam = NGUIManager.Instance().GetComponent<Camera>();
-		gs.SetVREnabled(true);
+		TestScene.Type(gs, "vr on");
 		Assert.True(GameState.IsVRMode());
 		Assert.False(uiCam.enabled);
 		Assert.True(gs.VRUICamera.activeSelf);
@@ -114,7 +114,7 @@ public class PortalAndMoreTests
 		EngineHost.Frames(2);
 		Assert.True(Vector3.Distance(Camera.main.transform.position, gs.vrRearViewBlock.transform.position) < 5f);
 		gs.TryStartVR();
-		gs.SetVREnabled(false);
+		TestScene.Type(gs, "vr off");
 		Assert.False(GameState.IsVRMode());
 		Assert.True(uiCam.enabled);
 		Assert.False(gs.VRUICamera.activeSelf);
@@ -123,6 +123,8 @@ public class PortalAndMoreTests
 		Assert.Null(EngineHost.lastException);
 	}
 
+	// As the Android player (its start argument): a touch at the right edge, then the touch-mode
+	// button and a touch at the left edge.
 	[Fact]
 	public void TouchSteeringAndTheTouchModeToggle()
 	{
@@ -130,39 +132,61 @@ public class PortalAndMoreTests
 		EngineHost.SetPlatform(RuntimePlatform.Android);
 		Player p = TestScene.Play(gs);
 		EngineHost.Frames(60);
-		Func<float> drift = () => { float z = p.transform.position.z; EngineHost.Frames(60); return p.transform.position.z - z; };
-		EngineHost.SetMouse(new Vector3(Screen.width, 0, 0), true);
-		float right = drift();
-		EngineHost.SetMouse(Vector3.zero, false);
-		gs.ToggleIOSTouchControls();
-		Assert.Equal(IOSTouchMode.ForceTouch, gs.currentIOSTouchMode);
+		Func<string, float> drift = (touch) => { TestScene.Type(gs, touch); float z = p.transform.position.z; EngineHost.Frames(60); return p.transform.position.z - z; };
+		float right = drift("touch 1920 0");
+		TestScene.Type(gs, "touch");
+		Assert.Contains("touch mode ForceTouch", TestScene.Type(gs, "touchmode"));
 		Assert.Equal((int)IOSTouchMode.ForceTouch, SaveGame.GetInt("IOSTouchMode", -1));
-		EngineHost.SetTouches(new Touch { position = new Vector2(0, 0), pressure = 1, maximumPossiblePressure = 1 });
-		float left = drift();
+		float left = drift("touch 0 0");
 		Assert.True(right < -1f);
 		Assert.True(left > 1f);
 		Assert.Null(EngineHost.lastException);
 	}
 
-	// The version address points at a local port: first with nothing listening, then answered.
+	// A pad plugged in: its stick steers as its profile maps it, until it is unplugged.
+	[Fact]
+	public void PluggedPadStickSteersUntilUnplugged()
+	{
+		GameState gs = TestScene.Start();
+		Player p = TestScene.Play(gs);
+		EngineHost.Frames(200);
+		Func<float> drift = () => { float z = p.transform.position.z; EngineHost.Frames(20); return p.transform.position.z - z; };
+		Assert.Contains("profile: 360wired", TestScene.Type(gs, "pad XBOX 360 Wired Controller"));
+		TestScene.Type(gs, "stick -0.5");
+		Assert.True(drift() > 2f);
+		Assert.True(p.roundStats.bCurrentRegionTurnedLeft);
+		Assert.Contains("profile: None", TestScene.Type(gs, "pad"));
+		TestScene.Type(gs, "frames 60");
+		Assert.Equal(0f, drift(), 1);
+		Assert.Null(EngineHost.lastException);
+	}
+
+	// The version address points at a local port: the launch screen's own check is answered with
+	// a newer version; then the same, an unreadable answer and nothing listening.
 	[Fact]
 	public void VersionCheckNewerSameUnreadableAndFailed()
 	{
-		GameState gs = TestScene.Start();
 		System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
 		probe.Start();
 		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 		probe.Stop();
 		Environment.SetEnvironmentVariable("UNITY_WWW_HOSTS", "*=127.0.0.1:" + port);
 		HttpListener server = new HttpListener();
-		Func<string, bool> check = (answer) => {
-			if (answer != null) {
-				Task.Run(() => {
-					HttpListenerContext c = server.GetContext();
-					byte[] body = Encoding.UTF8.GetBytes(answer);
-					c.Response.OutputStream.Write(body, 0, body.Length);
-					c.Response.Close();
-				});
+		server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+		server.Start();
+		Action<string> answer = (text) => Task.Run(() => {
+			HttpListenerContext c = server.GetContext();
+			byte[] body = Encoding.UTF8.GetBytes(text);
+			c.Response.OutputStream.Write(body, 0, body.Length);
+			c.Response.Close();
+		});
+		answer("1.6");
+		GameState gs = TestScene.Start();
+		Assert.True(TestScene.RunUntil(() => { Thread.Sleep(1); return gs.bFinishedVersionCheck; }, 5000));
+		Assert.Contains("a new version is available", TestScene.Type(gs, "frames 1"));
+		Func<string, bool> check = (text) => {
+			if (text != null) {
+				answer(text);
 			}
 			gs.bNewVersionAvailable = false;
 			gs.bFinishedVersionCheck = false;
@@ -170,82 +194,44 @@ public class PortalAndMoreTests
 			Assert.True(TestScene.RunUntil(() => { Thread.Sleep(1); return gs.bFinishedVersionCheck; }, 5000));
 			return gs.bNewVersionAvailable;
 		};
-		Assert.False(check(null));
-		server.Prefixes.Add("http://127.0.0.1:" + port + "/");
-		server.Start();
 		try {
-			Assert.True(check("1.6"));
 			Assert.False(check(GameState.VersionString));
 			Assert.False(check("soon"));
 		} finally {
 			server.Close();
 		}
+		Assert.False(check(null));
+		Assert.DoesNotContain("new version", TestScene.Type(gs, "frames 1"));
 	}
 
+	// The personal best shows in the sky once when the round passes it; the HUD shows the FPS readout.
 	[Fact]
-	public void InWorldHighscoresGiveThePersonalBest()
+	public void PassingThePersonalBestShowsItOnceAndTheFPSReadout()
 	{
 		GameState gs = TestScene.Start();
-		EngineHost.SetDebugBuild(true);
+		SaveGame.SetLong("BasicHighscore", 60);
 		Player p = TestScene.Play(gs);
-		EngineHost.Frames(120);
-		EngineHost.TapKey(KeyCode.D);
-		Assert.True(TestScene.RunUntil(() => gs.mCurrentState == CurrentGameState.GS_GameOver, 120));
-		long best = gs.roundStats.score;
-		Assert.True(best > 0);
-		List<FloatingScoreData> scores = null;
-		gs.StartCoroutine(gs.GetInWorldPlayerHighscores((s) => scores = s));
-		Assert.True(TestScene.RunUntil(() => scores != null, 10));
-		Assert.Single(scores);
-		Assert.Equal(best, scores[0].score);
-		Assert.False(scores[0].daily);
+		Assert.True(TestScene.RunUntil(() => p.Score() >= 60, 900));
+		EngineHost.Frame();
+		Assert.EndsWith(": 60", GameObject.Find("SkyMessage(Clone)").GetComponent<TextMesh>().text);
+		Assert.Contains("message: New all-time highscore! fps 60", TestScene.Type(gs, "frames 60"));
+		Assert.Empty(NGUIManager.Instance().gameHUD.inWorldScores);
 
+		// A world with no leaderboard has no highscores to pass.
 		TestScene.Play(gs, "Credits");
-		scores = null;
-		gs.StartCoroutine(gs.GetInWorldPlayerHighscores((s) => scores = s));
-		Assert.Empty(scores);
+		Assert.Empty(NGUIManager.Instance().gameHUD.inWorldScores);
+		Assert.Null(EngineHost.lastException);
 	}
 
 	[Fact]
 	public void LeaderboardShowsTheEmptyBoard()
 	{
 		GameState gs = TestScene.Start();
-		gs.ActivateLeaderboard(gs.FindGameModeByFilename("Basic"));
-		EngineHost.Frames(5);
-		NGUIScreen_Leaderboards board = NGUIManager.Instance().screen_Leaderboards;
-		Assert.True(board.gameObject.activeSelf);
-		Assert.Equal("Basic", board.worldInfo.localFile.name);
-		Assert.Empty(board.rows);
-		Assert.False(board.loading);
-	}
-
-	[Fact]
-	public void FPSReadoutShowsSixtyAtTheFixedStep()
-	{
-		TestScene.ResetEngine();
-		GameObject obj = new GameObject("FPS");
-		UILabel label = obj.AddComponent<UILabel>();
-		obj.AddComponent<FPS_Display>().display = label;
-		EngineHost.Frames(90);
-		Assert.Equal("60", label.text);
-	}
-
-	[Fact]
-	public void DeathScreenshotIsWrittenAsPNG()
-	{
-		GameState gs = TestScene.Start();
-		Player p = TestScene.Play(gs);
-		p.CaptureDeathScreenshot();
-		p.WriteDeathScreenshot();
-		byte[] png = File.ReadAllBytes(GameState.ENDGAME_SCREENSHOT_PATH);
-		Assert.Equal(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, png[..8]);
-		// A discarded screenshot is not written.
-		File.Delete(GameState.ENDGAME_SCREENSHOT_PATH);
-		p.CaptureDeathScreenshot();
-		p.DiscardDeathScreenshot();
-		p.WriteDeathScreenshot();
-		Assert.False(File.Exists(GameState.ENDGAME_SCREENSHOT_PATH));
-		Assert.Null(EngineHost.lastException);
+		Assert.Contains("leaderboard Basic: no scores", TestScene.Type(gs, "leaderboard Basic"));
+		Assert.False(NGUIManager.Instance().screen_Leaderboards.loading);
+		Assert.False(NGUIManager.Instance().screen_Launch.gameObject.activeSelf);
+		Assert.DoesNotContain("leaderboard", TestScene.Type(gs, "menu"));
+		Assert.True(NGUIManager.Instance().screen_Launch.gameObject.activeSelf);
 	}
 
 	// R resets the save, H toggles the HUD camera; the ship's keys as Player.Update has them.

@@ -18,22 +18,6 @@ public class StartTests
 	}
 
 	[Fact]
-	public void OptionsSurviveARestartOfTheScene()
-	{
-		GameState gs = TestScene.Start();
-		gs.mOptions.mMusicVolume = 0.4f;
-		gs.mOptions.mSfXVolume = 0.5f;
-		gs.SerializeOptions(true);
-
-		gs = TestScene.Start(keepSave: true);
-		Assert.Equal(0.4f, gs.mOptions.mMusicVolume);
-		Assert.Equal(0.5f, gs.mOptions.mSfXVolume);
-		// The music generator applies the loaded sfx volume (scaled by 0.75).
-		Assert.Equal(0.375f, AudioListener.volume);
-		Assert.Null(EngineHost.lastException);
-	}
-
-	[Fact]
 	public void LocalAllTimeScoreMarksWorldPlayedAtStart()
 	{
 		TestScene.Start();
@@ -90,6 +74,7 @@ public class StartTests
 		Assert.Null(EngineHost.lastException);
 	}
 
+	// The options screen's statistics toggle, set twice each way.
 	[Fact]
 	public void AnalyticsToggleIsIdempotent()
 	{
@@ -101,18 +86,17 @@ public class StartTests
 			}
 			return n;
 		};
-		SaveGame.SetInt("send_stats", 1);
-		gs.SettingsSaved();
-		gs.SettingsSaved();
-		EngineHost.Frame();
+		TestScene.Type(gs, "options");
+		TestScene.Type(gs, "stats on");
+		Assert.Contains("stats on", TestScene.Type(gs, "stats on"));
 		Assert.Equal(1, copies());
 		Assert.True(Analytics.isEnabled);
 
-		SaveGame.SetInt("send_stats", 0);
-		gs.SettingsSaved();
-		gs.SettingsSaved();
-		EngineHost.Frame();
+		TestScene.Type(gs, "stats off");
+		TestScene.Type(gs, "stats off");
 		Assert.Equal(0, copies());
 		Assert.False(Analytics.isEnabled);
+		TestScene.Start(true);
+		Assert.Equal(0, SaveGame.GetInt("send_stats", 1));
 	}
 }

@@ -181,18 +181,23 @@ public class SunAndMusicTests
 		Assert.Equal(mg.DefaultMusicVolume, music.volume);
 	}
 
+	// The options screen's sliders apply at once and are saved for the next start.
 	[Fact]
-	public void SavedVolumesScaleMusicAndEffects()
+	public void VolumeSlidersScaleMusicAndEffectsAndAreSaved()
 	{
 		Start();
-		gs.mOptions.mMusicVolume = 0.5f;
-		gs.mOptions.mSfXVolume = 0.4f;
-		gs.SerializeOptions(true);
+		Action volumes = () => {
+			EngineHost.Frames(300);
+			Assert.Equal(0.2f * 0.5f * mg.DefaultMusicVolume, music.volume, 4);
+			Assert.Equal(0.3f, AudioListener.volume, 4);
+			Assert.Equal(0.3f, NGUITools.soundVolume, 4);
+		};
+		TestScene.Type(gs, "options");
+		TestScene.Type(gs, "music 50");
+		Assert.Contains("options: music 50 sfx 40", TestScene.Type(gs, "sfx 40"));
+		volumes();
 		Start(true);
-		EngineHost.Frames(300);
-		Assert.Equal(0.2f * 0.5f * mg.DefaultMusicVolume, music.volume, 4);
-		Assert.Equal(0.3f, AudioListener.volume, 4);
-		Assert.Equal(0.3f, NGUITools.soundVolume, 4);
+		volumes();
 	}
 
 	[Fact]

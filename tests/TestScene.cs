@@ -22,6 +22,11 @@ public static class TestScene
 			Directory.CreateDirectory(dataPath);
 		}
 		EngineHost.SetPersistentDataPath(dataPath);
+		// No test reaches outside this machine: the game's web addresses go to a closed local port.
+		if (Environment.GetEnvironmentVariable("UNITY_WWW_HOSTS") == null)
+		{
+			Environment.SetEnvironmentVariable("UNITY_WWW_HOSTS", "*=127.0.0.1:9");
+		}
 		GameState.loadSequenceDone = false;
 	}
 

@@ -13,6 +13,7 @@ namespace UnityEngine {
 		public static void KeyUp(KeyCode k) { Input.QueueUp(k); }
 		public static void TapKey(KeyCode k) { Input.QueueTap(k); }
 		public static void SetJoystickNames(params string[] names) { Input.SetJoysticks(names); }
+		public static void SetAxis(string axisName, float value) { Input.SetAxis(axisName, value); }
 		public static void SetTouches(params Touch[] touches) { Input.SetTouches(touches); }
 		public static void SetMouse(Vector3 position, bool leftButton) { Input.SetMouse(position, leftButton); }
 		public static void ClickButton(string text) { GUI.Click(text); }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): Input (keys, mouse, touches, joystick names), fed by EngineHost.
+// Stand-in for the Unity engine (UnityEngine): Input (keys, mouse, touches, joystick names and axes), fed by EngineHost.
 using System.Collections.Generic;
 
 namespace UnityEngine {
@@ -12,6 +12,7 @@ namespace UnityEngine {
 		static readonly HashSet<KeyCode> sHeld = new HashSet<KeyCode>(), sDown = new HashSet<KeyCode>(), sUp = new HashSet<KeyCode>();
 		static readonly List<KeyCode> sPendingDown = new List<KeyCode>(), sPendingUp = new List<KeyCode>(), sTapped = new List<KeyCode>(), sReleaseNext = new List<KeyCode>();
 		static string[] sJoysticks = new string[0];
+		static readonly Dictionary<string, float> sAxes = new Dictionary<string, float>();
 		static Touch[] sTouches = new Touch[0];
 		static Vector3 sMouse;
 		static bool sMouseHeld, sMousePending, sMousePrev;
@@ -21,6 +22,7 @@ namespace UnityEngine {
 		public static bool GetKeyUp(KeyCode key) { return sUp.Contains(key) || (key == KeyCode.Mouse0 && !sMouseHeld && sMousePrev); }
 		public static bool anyKeyDown { get { return sDown.Count > 0 || (sMouseHeld && !sMousePrev); } }
 		public static string[] GetJoystickNames() { return (string[])sJoysticks.Clone(); }
+		public static float GetAxisRaw(string axisName) { float v; return sAxes.TryGetValue(axisName, out v) ? v : 0f; }
 		public static Touch[] touches { get { return (Touch[])sTouches.Clone(); } }
 		public static Vector3 mousePosition { get { return sMouse; } }
 		public static bool GetMouseButton(int button) { return button == 0 ? sMouseHeld : GetKey(KeyCode.Mouse0 + button); }
@@ -30,6 +32,7 @@ namespace UnityEngine {
 		internal static void QueueUp(KeyCode k) { sPendingUp.Add(k); }
 		internal static void QueueTap(KeyCode k) { sPendingDown.Add(k); sTapped.Add(k); }
 		internal static void SetJoysticks(string[] names) { sJoysticks = names ?? new string[0]; }
+		internal static void SetAxis(string axisName, float value) { sAxes[axisName] = value; }
 		internal static void SetTouches(Touch[] touches) { sTouches = touches ?? new Touch[0]; }
 		internal static void SetMouse(Vector3 position, bool left) { sMouse = position; sMousePending = left; }
 
@@ -52,6 +55,7 @@ namespace UnityEngine {
 			sHeld.Clear(); sDown.Clear(); sUp.Clear();
 			sPendingDown.Clear(); sPendingUp.Clear(); sTapped.Clear(); sReleaseNext.Clear();
 			sJoysticks = new string[0];
+			sAxes.Clear();
 			sTouches = new Touch[0];
 			sMouse = Vector3.zero;
 			sMouseHeld = sMousePending = sMousePrev = false;

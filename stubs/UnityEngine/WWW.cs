@@ -23,14 +23,15 @@ namespace UnityEngine {
 
 	public sealed class WWW {
 		static readonly HttpClient sClient = new HttpClient();
-		readonly string mUrl;
+		// The address as mapped when the request was made.
+		readonly Uri mUri;
 		volatile bool mDone;
 		byte[] mBytes = new byte[0];
 		string mError;
 
 		public WWW(string url, WWWForm form) : this(url, form.data, "application/x-www-form-urlencoded") { }
 		WWW(string url, byte[] postData, string contentType) {
-			mUrl = url;
+			mUri = Map(url);
 			Task.Run(() => Fetch(postData, contentType));
 		}
 
@@ -54,7 +55,7 @@ namespace UnityEngine {
 
 		async Task Fetch(byte[] postData, string contentType) {
 			try {
-				HttpRequestMessage request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, Map(mUrl));
+				HttpRequestMessage request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, mUri);
 				if (postData != null) {
 					request.Content = new ByteArrayContent(postData);
 					request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
