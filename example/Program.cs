@@ -182,7 +182,9 @@ public static class Program
 		string status = "[" + gs.mCurrentState + "]";
 		if (player && player.roundStats != null)
 		{
-			status += " score " + player.Score() + " distance " + (int)player.Distance() + " region " + player.Stage();
+			// Side: how far right of the start line the ship flies (left is negative).
+			status += " score " + player.Score() + " distance " + (int)player.Distance() + " side " + (int)-player.transform.position.z
+				+ " region " + player.Stage();
 		}
 		if (ui.gameHUD.hudMsgObj.activeInHierarchy)
 		{
