@@ -370,6 +370,8 @@ public class WorldSpawnManager : MonoBehaviour
 
 		if (destroyPlayer && player)
 		{
+			// Its coroutines (the intro's camera slide) would parent the camera under it again.
+			player.StopAllCoroutines();
 			GameState.Instance().primaryCameraRoot.parent = null;
 			Destroy(player.gameObject);
 			player = null;

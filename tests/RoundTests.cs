@@ -171,6 +171,21 @@ public class RoundTests
 		Assert.Null(EngineHost.lastException);
 	}
 
+	[Fact]
+	public void LeavingInTheFirstSecondKeepsTheCameraForTheNextRound()
+	{
+		GameState gs = Start(2);
+		TestScene.Type(gs, "play Basic");
+		TestScene.Type(gs, "frames 53");
+		TestScene.Type(gs, "menu");
+		TestScene.Type(gs, "frames 5");
+		TestScene.Type(gs, "play Basic");
+		TestScene.Type(gs, "frames 60");
+		Assert.True(Camera.main);
+		Assert.Equal(CurrentGameState.GS_Playing, gs.mCurrentState);
+		Assert.Null(EngineHost.lastException);
+	}
+
 	static MoveObjectParameters Move(float y, float time)
 	{
 		MoveObjectParameters move = new MoveObjectParameters();
