@@ -103,7 +103,7 @@ public class PickupsAndStatsTests
 	[Fact]
 	public void JumpPickupThenActionJumps()
 	{
-		GameState gs = TestScene.Start();
+		GameState gs = StartAtLevel(2);
 		Player p = Flying(gs);
 		Powerup second = Pickup(p, Powerup.PowerupType.PT_Jump, 40f);
 		Fly(p, Powerup.PowerupType.PT_Jump, 1);
@@ -324,20 +324,30 @@ public class PickupsAndStatsTests
 		Assert.Null(EngineHost.lastException);
 	}
 
-	/// <summary>Level 7 through the code on the options screen: StartingMultiplier2, JumpMaster, ShieldMaster.</summary>
-	static GameState StartAtLevel7()
+	/// <summary>A level through the code on the options screen; 2 unlocks jumps, 3 shields, 7 StartingMultiplier2, JumpMaster, ShieldMaster.</summary>
+	static GameState StartAtLevel(int level)
 	{
 		GameState gs = TestScene.Start();
 		NGUIManager.Instance().screen_Options.gameObject.SetActive(true);
-		Love(6);
-		Assert.Equal(7, gs.mStats.Level);
+		Love(level - 1);
+		Assert.Equal(level, gs.mStats.Level);
 		return gs;
+	}
+
+	[Fact]
+	public void OnlyUnlockedPickupsSpawn()
+	{
+		GameState gs = StartAtLevel(2);
+		TestScene.Play(gs);
+		Assert.NotEmpty(gs.spawnManager.FindSpawned("Jump"));
+		Assert.Empty(gs.spawnManager.FindSpawned("Shield"));
+		Assert.Null(EngineHost.lastException);
 	}
 
 	[Fact]
 	public void StartMultiplierComesFromUnlocks()
 	{
-		GameState gs = StartAtLevel7();
+		GameState gs = StartAtLevel(7);
 		Assert.Equal(3, TestScene.Play(gs).Multiplier());
 		Assert.Null(EngineHost.lastException);
 	}
@@ -345,7 +355,7 @@ public class PickupsAndStatsTests
 	[Fact]
 	public void AbilitiesRaiseJumpAndShieldLimits()
 	{
-		GameState gs = StartAtLevel7();
+		GameState gs = StartAtLevel(7);
 		Player p = Flying(gs);
 		Powerup jump = Pickup(p, Powerup.PowerupType.PT_Jump, 60f);
 		Powerup shield = Pickup(p, Powerup.PowerupType.PT_Shield, 100f);
