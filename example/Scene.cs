@@ -116,7 +116,9 @@ public class Scene
 		music.IntroTrack = Clip("Intro", 20f);
 		music.menuLoopSound = Clip("MenuLoop", 60f);
 		music.PostStageTrack = Clip("PostStage", 4f);
-		music.PreRoundTrack = Clip("PreRound", 4f);
+		// Shorter than the 2 s from the start to region 0: it ends as region 0 begins, and the
+		// stage melody follows.
+		music.PreRoundTrack = Clip("PreRound", 1f);
 		music.mSundownMusic = Clip("Sundown", 30f);
 		// Three quarters through the day (30 to 70 degrees).
 		music.mSunDownMusicSunAngle = 60f;
@@ -126,7 +128,9 @@ public class Scene
 			music.allStageMelodyInfo[i] = new StageMelodyInfo();
 			music.allStageMelodyInfo[i].mMusicTrack = Clip("Stage" + i, 16f);
 		}
-		music.ChunkSubdivisions = 4;
+		// Thirds of a chunk: at the start speed (2.5 units a frame) the subdivision test never
+		// sees a quarter-chunk crossing, so region 0's melody would not start.
+		music.ChunkSubdivisions = 3;
 		return music;
 	}
 

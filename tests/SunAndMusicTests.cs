@@ -146,9 +146,9 @@ public class SunAndMusicTests
 	{
 		Play();
 		Assert.Equal(mg.IntroTrack, music.clip);
-		Assert.True(Fly(() => p.Stage() == 1 && music.clip != mg.PreRoundTrack, 1500));
+		Assert.True(Fly(() => music.clip == mg.allStageMelodyInfo[0].mMusicTrack, 300));
+		Assert.True(Fly(() => music.clip == mg.allStageMelodyInfo[1].mMusicTrack, 1500));
 		Assert.Equal(mg.PostStageTrack, music2.lastOneShot);
-		Assert.Equal(mg.allStageMelodyInfo[1].mMusicTrack, music.clip);
 		Assert.True(music.isPlaying && music.loop);
 		Assert.Null(EngineHost.lastException);
 	}
