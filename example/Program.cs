@@ -58,13 +58,11 @@ public static class Program
 			EngineHost.KeyUp(ParseKey(arg));
 			break;
 		case "play":
-			WorldInfo world = gs.FindGameModeByFilename(arg);
-			if (world == null)
+			if (!NGUIManager.Instance().screen_Worlds.PlayWorld(arg))
 			{
-				Console.WriteLine("no game mode " + arg);
+				Console.WriteLine("cannot play " + arg);
 				return true;
 			}
-			gs.EnterGameMode(world, null, null);
 			frames = 10;
 			break;
 		case "restart":

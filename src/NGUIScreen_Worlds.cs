@@ -19,4 +19,21 @@ public class NGUIScreen_Worlds : MonoBehaviour
 	{
 		dirty = true;
 	}
+
+	/// <summary>
+	/// Plays the world of this file name if the list shows it, it is selectable and its required
+	/// item is unlocked; false otherwise.
+	/// </summary>
+	public bool PlayWorld(string fileName)
+	{
+		GameState gs = GameState.Instance();
+		LocalWorldData world = gs.FindGameModeByFilename(fileName) as LocalWorldData;
+		if (world == null || !world.shownInList || !world.selectable
+			|| (world.requiredItem != ItemID.Undefined && !gs.mStatsLogic.IsItemUnlocked(gs.mStats, world.requiredItem)))
+		{
+			return false;
+		}
+		gs.EnterGameMode(world, null, null);
+		return true;
+	}
 }

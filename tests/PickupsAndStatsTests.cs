@@ -345,6 +345,18 @@ public class PickupsAndStatsTests
 	}
 
 	[Fact]
+	public void OnlyListedSelectableUnlockedWorldsArePlayed()
+	{
+		GameState gs = TestScene.Start();
+		Assert.Contains("cannot play", TestScene.Type(gs, "play Apocalypse"));
+		Assert.Contains("cannot play", TestScene.Type(gs, "play SharedEvents"));
+		Assert.Equal(CurrentGameState.GS_LaunchScreen, gs.mCurrentState);
+		gs = StartAtLevel(6);
+		Assert.Contains("[GS_Playing]", TestScene.Type(gs, "play Apocalypse"));
+		Assert.Null(EngineHost.lastException);
+	}
+
+	[Fact]
 	public void StartMultiplierComesFromUnlocks()
 	{
 		GameState gs = StartAtLevel(7);
