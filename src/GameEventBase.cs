@@ -51,13 +51,22 @@ public class GameEventBase
 	}
 }
 
-/// <summary>Moves each target by data.move.offset from where it stands.</summary>
+/// <summary>
+/// Moves each target by data.move.offset from where it stands: the movement's target is a marker
+/// left at its start (cleared with the round), so target plus offset is a fixed end point.
+/// </summary>
 public class MoveObjectEvent : GameEventBase
 {
 	public override void Execute(SpawnObjectScriptBase caller)
 	{
 		foreach (SpawnObjectScriptBase target in Targets(caller))
-			MovementManager.StartMovement(target, target.gameObject, data.move);
+		{
+			GameObject start = new GameObject("MoveStart");
+			start.transform.position = target.transform.position;
+			start.transform.rotation = target.transform.rotation;
+			GameState.Instance().spawnManager.AddRoundCleanupObj(start);
+			MovementManager.StartMovement(target, start, data.move);
+		}
 	}
 }
 

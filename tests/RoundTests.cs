@@ -195,6 +195,25 @@ public class RoundTests
 	}
 
 	[Fact]
+	public void AnAccelerateMoveEventStopsAtItsEndPoint()
+	{
+		GameState gs = Start(2);
+		TestScene.Play(gs);
+		Transform block = gs.spawnManager.FindSpawned("Block")[^1].transform;
+		float y = block.position.y;
+		MoveObjectParameters move = Move(30f, 0f);
+		move.moveType = MoveObjectType.Accelerate;
+		move.Acceleration = 100f;
+		move.Accelerate_MaxSpeed = 40f;
+		GameEventBase.Create(new GameEventData { move = move }).Execute(block.GetComponent<SpawnObjectScriptBase>());
+		EngineHost.Frames(90);
+		Assert.Equal(y + 30f, block.position.y);
+		EngineHost.Frames(30);
+		Assert.Equal(y + 30f, block.position.y);
+		Assert.Null(EngineHost.lastException);
+	}
+
+	[Fact]
 	public void MovedObjectsFollowTheMovementRules()
 	{
 		GameState gs = Start(2);
