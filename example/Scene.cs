@@ -32,7 +32,10 @@ public class Scene
 
 		GameObject vrCamera = new GameObject("VRUICamera");
 		vrCamera.AddComponent<Camera>();
-		vrCamera.AddComponent<ColorOverlay>().shader = Shader.Find("Hidden/ColorOverlay");
+		ColorOverlay viewBlock = vrCamera.AddComponent<ColorOverlay>();
+		viewBlock.shader = Shader.Find("Hidden/ColorOverlay");
+		// Hides the view while a world loads in VR.
+		viewBlock.color = Color.black;
 		vrCamera.SetActive(false);
 		GameObject rearViewBlock = new GameObject("VRRearViewBlock");
 		rearViewBlock.SetActive(false);

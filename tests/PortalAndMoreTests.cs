@@ -109,6 +109,7 @@ public class PortalAndMoreTests
 		gs.EnterGameMode(gs.FindGameModeByFilename("Basic"), null, null);
 		EngineHost.Frame();
 		Assert.True(gs.VRUICamera.GetComponent<ColorOverlay>().enabled);
+		Assert.Equal(Color.black, Graphics.lastBlitMaterial.GetColor("_Color"));
 		Assert.True(TestScene.RunUntil(() => gs.mCurrentState == CurrentGameState.GS_Playing, 60));
 		Assert.False(gs.VRUICamera.GetComponent<ColorOverlay>().enabled);
 		EngineHost.Frames(2);
