@@ -113,7 +113,7 @@ public class PortalAndMoreTests
 		Assert.True(TestScene.RunUntil(() => gs.mCurrentState == CurrentGameState.GS_Playing, 60));
 		Assert.False(gs.VRUICamera.GetComponent<ColorOverlay>().enabled);
 		EngineHost.Frames(2);
-		Assert.True(Vector3.Distance(Camera.main.transform.position, gs.vrRearViewBlock.transform.position) < 5f);
+		Assert.True((Camera.main.transform.position - gs.vrRearViewBlock.transform.position).magnitude < 5f);
 		gs.TryStartVR();
 		gs.SetVREnabled(false);
 		Assert.False(GameState.IsVRMode());

@@ -33,7 +33,6 @@ namespace UnityEngine {
 		[NonSerialized] double mStartedAt;
 
 		[field: NonSerialized] public AudioClip lastOneShot { get; private set; }
-		[field: NonSerialized] public float lastOneShotVolume { get; private set; }
 
 		float Elapsed { get { return (float)(Time.sUnscaledTime - mStartedAt) * Math.Abs(pitch); } }
 
@@ -53,7 +52,6 @@ namespace UnityEngine {
 		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
 		public void PlayOneShot(AudioClip clip, float volumeScale) {
 			lastOneShot = clip;
-			lastOneShotVolume = volumeScale;
 		}
 	}
 }

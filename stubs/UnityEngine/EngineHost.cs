@@ -20,7 +20,6 @@ namespace UnityEngine {
 		public static void RegisterResource(string path, Object obj) { Resources.sRegistered[path] = obj; }
 		public static void SetPersistentDataPath(string path) { Application.sDataPath = path; PlayerPrefs.Reset(); }
 		public static void SetDebugBuild(bool on) { Debug.sDebugBuild = on; }
-		public static void SetEditor(bool on) { Application.sEditor = on; }
 		public static void SetPlatform(RuntimePlatform p) { Application.sPlatform = p; }
 
 		public static void Reset() {
@@ -37,7 +36,6 @@ namespace UnityEngine {
 			AudioListener.Reset();
 			PlayerPrefs.Reset();
 			Debug.sDebugBuild = false;
-			Application.sEditor = false;
 			Application.sPlatform = RuntimePlatform.LinuxPlayer;
 			Random.InitState(0);
 			lastException = null;

@@ -306,7 +306,7 @@ namespace UnityEngine {
 			if (!sFields.TryGetValue(t, out FieldInfo[] fields)) {
 				bool user = typeof(MonoBehaviour).IsAssignableFrom(t);
 				fields = Array.FindAll(t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic),
-					f => (f.Attributes & FieldAttributes.NotSerialized) == 0 && !f.IsInitOnly && (!user || f.IsPublic || f.IsDefined(typeof(SerializeField), false)));
+					f => (f.Attributes & FieldAttributes.NotSerialized) == 0 && !f.IsInitOnly && (!user || f.IsPublic));
 				sFields[t] = fields;
 			}
 			return fields;

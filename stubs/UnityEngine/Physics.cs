@@ -3,19 +3,14 @@ using System;
 using System.Collections.Generic;
 
 namespace UnityEngine {
-	[Flags]
-	public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
-
 	public struct RaycastHit {
-		public Vector3 point, normal;
 		public float distance;
 		public Collider collider;
 	}
 
 	public class ControllerColliderHit {
-		public CharacterController controller;
 		public Collider collider;
-		public Vector3 point, normal, moveDirection;
+		public Vector3 point, normal;
 		public GameObject gameObject { get { return collider.gameObject; } }
 	}
 
@@ -55,7 +50,7 @@ namespace UnityEngine {
 			}
 		}
 
-		public CollisionFlags Move(Vector3 motion) {
+		public void Move(Vector3 motion) {
 			Transform t = transform;
 			Bounds box = bounds;
 			Vector3 start = box.center;
@@ -78,7 +73,6 @@ namespace UnityEngine {
 			float maxStep = Math.Max(0.5f * Math.Min(size.x, Math.Min(size.y, size.z)), 0.01f);
 			int steps = Math.Max(1, (int)Math.Ceiling(motion.magnitude / maxStep));
 			Vector3 step = motion / steps;
-			CollisionFlags flags = CollisionFlags.None;
 			List<ControllerColliderHit> hits = new List<ControllerColliderHit>();
 			List<Bounds> hitBoxes = new List<Bounds>();
 			HashSet<Collider> touched = new HashSet<Collider>();
@@ -116,8 +110,7 @@ namespace UnityEngine {
 						Vector3 point = Vector3.zero;
 						point[axis] = sign < 0f ? hitBox.min[axis] : hitBox.max[axis];
 						hitBoxes.Add(hitBox);
-						hits.Add(new ControllerColliderHit { controller = this, collider = hitCollider, point = point, normal = normal, moveDirection = motion.normalized });
-						flags |= axis == 1 ? (sign > 0f ? CollisionFlags.Below : CollisionFlags.Above) : CollisionFlags.Sides;
+						hits.Add(new ControllerColliderHit { collider = hitCollider, point = point, normal = normal });
 						if (!slid) step[axis] = 0f;
 					}
 				}
@@ -141,7 +134,6 @@ namespace UnityEngine {
 				if (this && c) SendMessage("OnTriggerEnter", c, SendMessageOptions.DontRequireReceiver);
 			}
 			mTriggers = now;
-			return flags;
 		}
 
 		static Vector3 Shift(Vector3 v, int axis, float d) { v[axis] += d; return v; }
@@ -188,9 +180,7 @@ namespace UnityEngine {
 				if (miss || hitAxis < 0 || tMin > best) continue;
 				best = tMin;
 				found = true;
-				Vector3 normal = Vector3.zero;
-				normal[hitAxis] = dir[hitAxis] > 0f ? -1f : 1f;
-				hit = new RaycastHit { point = origin + dir * tMin, normal = normal, distance = tMin, collider = c };
+				hit = new RaycastHit { distance = tMin, collider = c };
 			}
 			return found;
 		}

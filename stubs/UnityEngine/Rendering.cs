@@ -12,15 +12,13 @@ namespace UnityEngine {
 	}
 
 	public class Material : Object {
-		public Shader shader;
 		readonly Dictionary<string, Color> mColors = new Dictionary<string, Color>();
 		readonly Dictionary<string, float> mFloats = new Dictionary<string, float>();
 		readonly Dictionary<string, Texture> mTextures = new Dictionary<string, Texture>();
 		readonly Dictionary<string, Vector2> mOffsets = new Dictionary<string, Vector2>();
 
-		public Material(Shader shader) { this.shader = shader; }
+		public Material(Shader shader) { }
 		public Material(Material source) {
-			shader = source.shader;
 			mName = source.mName;
 			mColors = new Dictionary<string, Color>(source.mColors);
 			mFloats = new Dictionary<string, float>(source.mFloats);
@@ -45,8 +43,7 @@ namespace UnityEngine {
 	}
 
 	public sealed class RenderTexture : Texture {
-		public int depth;
-		public RenderTexture(int width, int height, int depth) { mWidth = width; mHeight = height; this.depth = depth; }
+		public RenderTexture(int width, int height, int depth) { mWidth = width; mHeight = height; }
 	}
 
 	public sealed class Texture2D : Texture {
@@ -178,9 +175,7 @@ namespace UnityEngine {
 	public static class RenderSettings {
 		public static bool fog;
 		public static Color fogColor = new Color(0.5f, 0.5f, 0.5f, 1f);
-		public static Color ambientLight = new Color(0.2f, 0.2f, 0.2f, 1f);
-		public static Material skybox;
-		internal static void Reset() { fog = false; fogColor = new Color(0.5f, 0.5f, 0.5f, 1f); ambientLight = new Color(0.2f, 0.2f, 0.2f, 1f); skybox = null; }
+		internal static void Reset() { fog = false; fogColor = new Color(0.5f, 0.5f, 0.5f, 1f); }
 	}
 
 	public static class QualitySettings {
@@ -192,7 +187,7 @@ namespace UnityEngine {
 	}
 
 	public struct Resolution {
-		public int width, height, refreshRate;
+		public int width, height;
 	}
 
 	public static class Screen {
@@ -200,7 +195,7 @@ namespace UnityEngine {
 		public static bool fullScreen = true;
 		public static int width { get { return sWidth; } }
 		public static int height { get { return sHeight; } }
-		public static Resolution currentResolution { get { return new Resolution { width = sWidth, height = sHeight, refreshRate = 60 }; } }
+		public static Resolution currentResolution { get { return new Resolution { width = sWidth, height = sHeight }; } }
 		public static void SetResolution(int width, int height, bool fullscreen) { sWidth = width; sHeight = height; fullScreen = fullscreen; }
 		internal static void Reset() { sWidth = 1920; sHeight = 1080; fullScreen = true; }
 	}

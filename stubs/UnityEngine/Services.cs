@@ -16,14 +16,12 @@ namespace UnityEngine {
 	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute {
 		public AddComponentMenu(string menuName) { }
 	}
-	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
 
 	public static class Time {
 		internal static double sTime, sUnscaledTime;
 		static float sDelta;
 		static int sFrame;
 		public static float timeScale = 1f;
-		public static float fixedDeltaTime = 0.02f;
 		public static float time { get { return (float)sTime; } }
 		public static float timeSinceLevelLoad { get { return (float)sTime; } }
 		public static float realtimeSinceStartup { get { return (float)sUnscaledTime; } }
@@ -35,7 +33,7 @@ namespace UnityEngine {
 			sUnscaledTime += step;
 			sFrame++;
 		}
-		internal static void Reset() { sTime = sUnscaledTime = 0; sDelta = 0f; sFrame = 0; timeScale = 1f; fixedDeltaTime = 0.02f; }
+		internal static void Reset() { sTime = sUnscaledTime = 0; sDelta = 0f; sFrame = 0; timeScale = 1f; }
 	}
 
 	public static class Debug {
@@ -54,7 +52,6 @@ namespace UnityEngine {
 
 	public static class Application {
 		internal static string sDataPath;
-		internal static bool sEditor;
 		internal static RuntimePlatform sPlatform = RuntimePlatform.LinuxPlayer;
 		public static string persistentDataPath {
 			get {
@@ -65,7 +62,7 @@ namespace UnityEngine {
 		}
 		public static string dataPath { get { return AppContext.BaseDirectory.Replace('\\', '/').TrimEnd('/') + "/Game_Data"; } }
 		public static RuntimePlatform platform { get { return sPlatform; } }
-		public static bool isEditor { get { return sEditor; } }
+		public static bool isEditor { get { return false; } }
 	}
 
 	public static class PlayerPrefs {
