@@ -32,7 +32,10 @@ public class Scene
 
 		GameObject vrCamera = new GameObject("VRUICamera");
 		vrCamera.AddComponent<Camera>();
-		vrCamera.AddComponent<ColorOverlay>().shader = Shader.Find("Hidden/ColorOverlay");
+		ColorOverlay viewBlock = vrCamera.AddComponent<ColorOverlay>();
+		viewBlock.shader = Shader.Find("Hidden/ColorOverlay");
+		// Hides the view while a world loads in VR.
+		viewBlock.color = Color.black;
 		vrCamera.SetActive(false);
 		GameObject rearViewBlock = new GameObject("VRRearViewBlock");
 		rearViewBlock.SetActive(false);
@@ -124,7 +127,9 @@ public class Scene
 		music.IntroTrack = Clip("Intro", 20f);
 		music.menuLoopSound = Clip("MenuLoop", 60f);
 		music.PostStageTrack = Clip("PostStage", 4f);
-		music.PreRoundTrack = Clip("PreRound", 4f);
+		// Shorter than the 2 s from the start to region 0: it ends as region 0 begins, and the
+		// stage melody follows.
+		music.PreRoundTrack = Clip("PreRound", 1f);
 		music.mSundownMusic = Clip("Sundown", 30f);
 		// Three quarters through the day (30 to 70 degrees).
 		music.mSunDownMusicSunAngle = 60f;
@@ -134,7 +139,9 @@ public class Scene
 			music.allStageMelodyInfo[i] = new StageMelodyInfo();
 			music.allStageMelodyInfo[i].mMusicTrack = Clip("Stage" + i, 16f);
 		}
-		music.ChunkSubdivisions = 4;
+		// Thirds of a chunk: at the start speed (2.5 units a frame) the subdivision test never
+		// sees a quarter-chunk crossing, so region 0's melody would not start.
+		music.ChunkSubdivisions = 3;
 		return music;
 	}
 

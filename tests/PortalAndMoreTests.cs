@@ -109,10 +109,11 @@ public class PortalAndMoreTests
 		gs.EnterGameMode(gs.FindGameModeByFilename("Basic"), null, null);
 		EngineHost.Frame();
 		Assert.True(gs.VRUICamera.GetComponent<ColorOverlay>().enabled);
+		Assert.Equal(Color.black, Graphics.lastBlitMaterial.GetColor("_Color"));
 		Assert.True(TestScene.RunUntil(() => gs.mCurrentState == CurrentGameState.GS_Playing, 60));
 		Assert.False(gs.VRUICamera.GetComponent<ColorOverlay>().enabled);
 		EngineHost.Frames(2);
-		Assert.True(Vector3.Distance(Camera.main.transform.position, gs.vrRearViewBlock.transform.position) < 5f);
+		Assert.True((Camera.main.transform.position - gs.vrRearViewBlock.transform.position).magnitude < 5f);
 		gs.TryStartVR();
 		TestScene.Type(gs, "vr off");
 		Assert.False(GameState.IsVRMode());

@@ -171,12 +171,46 @@ public class RoundTests
 		Assert.Null(EngineHost.lastException);
 	}
 
+	[Fact]
+	public void LeavingInTheFirstSecondKeepsTheCameraForTheNextRound()
+	{
+		GameState gs = Start(2);
+		TestScene.Type(gs, "play Basic");
+		TestScene.Type(gs, "frames 53");
+		TestScene.Type(gs, "menu");
+		TestScene.Type(gs, "frames 5");
+		TestScene.Type(gs, "play Basic");
+		TestScene.Type(gs, "frames 60");
+		Assert.True(Camera.main);
+		Assert.Equal(CurrentGameState.GS_Playing, gs.mCurrentState);
+		Assert.Null(EngineHost.lastException);
+	}
+
 	static MoveObjectParameters Move(float y, float time)
 	{
 		MoveObjectParameters move = new MoveObjectParameters();
 		move.offset = new Vector3Serialized { y = y };
 		move.Interpolate_Time = time;
 		return move;
+	}
+
+	[Fact]
+	public void AnAccelerateMoveEventStopsAtItsEndPoint()
+	{
+		GameState gs = Start(2);
+		TestScene.Play(gs);
+		Transform block = gs.spawnManager.FindSpawned("Block")[^1].transform;
+		float y = block.position.y;
+		MoveObjectParameters move = Move(30f, 0f);
+		move.moveType = MoveObjectType.Accelerate;
+		move.Acceleration = 100f;
+		move.Accelerate_MaxSpeed = 40f;
+		GameEventBase.Create(new GameEventData { move = move }).Execute(block.GetComponent<SpawnObjectScriptBase>());
+		EngineHost.Frames(90);
+		Assert.Equal(y + 30f, block.position.y);
+		EngineHost.Frames(30);
+		Assert.Equal(y + 30f, block.position.y);
+		Assert.Null(EngineHost.lastException);
 	}
 
 	[Fact]
