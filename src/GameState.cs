@@ -319,7 +319,8 @@ public class GameState : MonoBehaviour
 	}
 
 	public void SettingsLoaded() {
-
+		SetAnalyticsEnabled(SaveGame.GetInt("send_stats", 0) == 1);
+		currentIOSTouchMode = (IOSTouchMode)SaveGame.GetInt("IOSTouchMode", (int)currentIOSTouchMode);
 	}
 
 	public void SettingsSaved() {
@@ -641,6 +642,7 @@ public class GameState : MonoBehaviour
 		string skuCode = GetSkuCode();
 		string buildType = VersionString + "_" + skuCode;
 		Analytics.Init(buildType);
+		SettingsLoaded();
 		
 		Analytics.TrackPageView("GameLaunch");
 

@@ -99,4 +99,17 @@ public class StartTests
 		TestScene.Start(true);
 		Assert.Equal(0, SaveGame.GetInt("send_stats", 1));
 	}
+
+	[Fact]
+	public void SavedStatisticsAndTouchModeComeBackAtNextStart()
+	{
+		GameState gs = TestScene.Start();
+		TestScene.Type(gs, "options");
+		TestScene.Type(gs, "stats on");
+		TestScene.Type(gs, "touchmode");
+
+		string log = TestScene.CaptureLog(() => gs = TestScene.Start(true));
+		Assert.Contains("Anonymous statistics enabled.", log);
+		Assert.Equal(IOSTouchMode.ForceTouch, gs.currentIOSTouchMode);
+	}
 }

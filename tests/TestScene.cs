@@ -28,6 +28,7 @@ public static class TestScene
 			Environment.SetEnvironmentVariable("UNITY_WWW_HOSTS", "*=127.0.0.1:9");
 		}
 		GameState.loadSequenceDone = false;
+		Analytics.isEnabled = false;
 	}
 
 	public static GameState Start(bool keepSave = false)
