@@ -116,7 +116,7 @@ public class MovementManager : MonoBehaviour
         // start offset stays in local space.
         bool startingAtOwnPosition = moveTargetGo && moveTargetGo == moveObject.gameObject;
         if (!startingAtOwnPosition)
-            moveStartOffsetPos = (currentLocalPos - moveInstance.moveTargetTransform.position);
+            moveStartOffsetPos = (currentLocalPos - moveInstance.moveTargetTransform.localPosition);
 
 
 		float timeLeft = movementParms.Interpolate_Time;
@@ -304,6 +304,8 @@ public class MovementManager : MonoBehaviour
 		{
 			// Custom Acceleration
 			instance.targetPosition = CalcTargetPosWorld(targetTransform, offset, offsetSpace);
+			if (hasParent)
+				instance.targetPosition = movingTransform.parent.transform.InverseTransformPoint(instance.targetPosition);
 
 			// Within 1 unit of the target the object snaps and stops, so the integration cannot
 			// orbit it.
@@ -322,7 +324,7 @@ public class MovementManager : MonoBehaviour
 					instance.velocity = instance.velocity.normalized * instance.movementParms.Accelerate_MaxSpeed;
 
                 // integrate
-				instance.movingObject.myTransform.localPosition = movingTransform.position + (instance.velocity*frameTime);
+				instance.movingObject.myTransform.localPosition = movingTransform.localPosition + (instance.velocity*frameTime);
 
 				UpdateFacingRotation (instance.movementParms, instance.velocity, movingTransform);
 			}

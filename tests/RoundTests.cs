@@ -210,6 +210,15 @@ public class RoundTests
 		Assert.Equal(y + 30f, block.position.y);
 		EngineHost.Frames(30);
 		Assert.Equal(y + 30f, block.position.y);
+
+		// Under a parent away from the origin, the move still ends 30 above where it began.
+		GameObject holder = new GameObject("Holder");
+		holder.transform.position = new Vector3(0f, 0f, 500f);
+		block.parent = holder.transform;
+		Vector3 end = block.position + new Vector3(0f, 30f, 0f);
+		GameEventBase.Create(new GameEventData { move = move }).Execute(block.GetComponent<SpawnObjectScriptBase>());
+		EngineHost.Frames(90);
+		Assert.True((block.position - end).magnitude < 0.01f);
 		Assert.Null(EngineHost.lastException);
 	}
 
@@ -263,6 +272,17 @@ public class RoundTests
 		Assert.Equal(y + 15f, a.position.y, 2);
 		EngineHost.Frames(40);
 		Assert.Equal(y + 30f, a.position.y, 3);
+
+		// Toward a target under a parent, the move starts from where the object stands.
+		Vector3 from = a.position;
+		GameObject holder = new GameObject("Holder");
+		holder.transform.position = from + new Vector3(0f, 0f, 100f);
+		GameObject mark = new GameObject("Mark");
+		mark.transform.parent = holder.transform;
+		mark.transform.localPosition = Vector3.zero;
+		MovementManager.StartMovement(objs[0], mark, Move(30f, 1f));
+		EngineHost.Frame();
+		Assert.True((a.position - from).magnitude < 5f);
 
 		// A zero time snaps at once.
 		Transform b = objs[1].transform;
