@@ -13,8 +13,8 @@ public class Cloud : SpawnObjectScriptBase {
         if (!hit && other == player.GetComponent<Collider> ()) {
             hit = true;
             GameState.Instance ().mPlayer.NotifyHitCloud ();
+            StartCoroutine (ResetCloudCollision ());
         }
-        StartCoroutine (ResetCloudCollision ());
     }
 
     IEnumerator ResetCloudCollision(){

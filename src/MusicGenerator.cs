@@ -377,7 +377,7 @@ public class MusicGenerator : MonoBehaviour
             source.loop = true;
             source.Play();
             FadeMusic(.2f, 5f);
-            FadeMusic(0, 1, 1);
+            FadeMusic(0, 1, 2);
         }
         else
         {

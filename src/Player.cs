@@ -77,6 +77,7 @@ public class Player : MonoBehaviour
 	public Vector3 mHorizonOffset = Vector3.zero;
 	public GameObject mGroundBlurPrefab;
 	private GameObject mGroundBlurObj;
+	private GameObject mDeathCamPivot;
 	private Material groundBlurMat;
 
 	private GameObject airBlurObj = null;
@@ -684,6 +685,11 @@ public class Player : MonoBehaviour
 		if(mCameraRoot != null)
 		{
 			GameState.Instance().primaryCameraRoot.parent = null; 
+
+			if (this.mDeathCamPivot != null)
+			{
+				Destroy(this.mDeathCamPivot);
+			}
 		}
 
         this.DiscardDeathScreenshot();
@@ -2003,6 +2009,7 @@ public class Player : MonoBehaviour
 		camPivot.transform.position = myT.position;
 		camPivot.transform.parent = myT;
 		this.mCamera.parent = camPivot.transform;
+		this.mDeathCamPivot = camPivot;
 
 		Quaternion startRot = camPivot.transform.rotation;
 		Quaternion targetRot = camPivot.transform.rotation * Quaternion.Euler(new Vector3(5.0f, 90.0f, -45.0f));
@@ -2267,6 +2274,13 @@ public class Player : MonoBehaviour
 		this.SetVisible(true);
 
 		this.inWarpCoroutine = false;
+
+		// The swing's pivot goes once the camera has left it
+		while (this.mCamera.parent == dummy.transform)
+		{
+			yield return null;
+		}
+		Destroy(dummy);
 	}
 
 	private IEnumerator DoShieldEvent()
