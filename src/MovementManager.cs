@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 /// <summary>
-/// The singleton MovementManger manages movement behavior & timing of all SpawnObjectScriptBase objects (and any scripts that inherit from that 
+/// The singleton MovementManager manages movement behavior & timing of all SpawnObjectScriptBase objects (and any scripts that inherit from that 
 /// and use its MovementInstance structure).
 /// </summary>
 public class MovementManager : MonoBehaviour
@@ -107,7 +107,7 @@ public class MovementManager : MonoBehaviour
 		// Store valeus that are more efficient to cache
 		Transform t = moveObject.myTransform;
 		Vector3 offset = movementParms.offset.ToVector ();
-		OffsetSpace offSetSapce =  movementParms.targetOffsetSpace;
+		OffsetSpace offsetSpace =  movementParms.targetOffsetSpace;
 		Vector3 currentLocalPos = t.localPosition;
 		GameObject moveTargetGo = target;
 		Vector3 moveStartOffsetPos = currentLocalPos;
@@ -123,10 +123,10 @@ public class MovementManager : MonoBehaviour
 		moveInstance.moveTimeLeft = timeLeft;
 		moveInstance.moveStartOffsetPos = moveStartOffsetPos;
 		moveInstance.velocity = Vector3.zero;
-        moveInstance.targetPosition = CalcTargetPosWorld(moveInstance.moveTargetTransform, offset, offSetSapce);
+        moveInstance.targetPosition = CalcTargetPosWorld(moveInstance.moveTargetTransform, offset, offsetSpace);
 
         // adjust for parent transform
-        if ((bool)t.parent)
+        if (t.parent)
         {
             // Moving is done on localPosition, so the world-space target is converted into the
             // parent's space.
@@ -435,14 +435,14 @@ public class MovementManager : MonoBehaviour
 		currentFrame = Time.frameCount;
 
 		// Supress optimized movement when player is far back in level
-		bool optimizePosttUpdate = false;
+		bool optimizePostUpdate = false;
 		float playerPosX = 0;
 		WorldSpawnManager spawnManager = null;
 		// Distance throttling only turns on when there are more active movements than one frame
 		// can update.
 		if (GameState.Instance().mPlayer && activeMovements.Count > MAX_ADVANCED)
 		{
-			optimizePosttUpdate = true;
+			optimizePostUpdate = true;
 			playerPosX = GameState.Instance().mPlayer.transform.position.x;
 			spawnManager = GameState.Instance().spawnManager;
 		}
@@ -493,13 +493,13 @@ public class MovementManager : MonoBehaviour
 						instance.movingObject.myTransform.localRotation = updatedRotation;
 					}
 
-					// Without optimizePosttUpdate, playerPosX stays 0 and framesToWait stays 0, so
+					// Without optimizePostUpdate, playerPosX stays 0 and framesToWait stays 0, so
 					// this value is not used.
 					float distBehindPlayer = instance.movingObject.myTransform.position.x - playerPosX;
 					int framesToWait = 0;
 
 					// Slow updating FAR object when player is far along in level. (Saves ~1ms with 300 srew bolts progressing along level)
-					if (optimizePosttUpdate)
+					if (optimizePostUpdate)
 					{
 						if (!spawnManager.ObjectIsRelevantToPlayer(instance.movingObject.myTransform.position, instance.movingObject.radius))
 							framesToWait = 5;
