@@ -474,7 +474,7 @@ public class GameState : MonoBehaviour
 		// Other environment / scene setup
 		InitBloom();
 
-		GameObject SunPivotPrefabObj = (GameObject)SunPivotPrefab.gameObject;
+		GameObject SunPivotPrefabObj = SunPivotPrefab.gameObject;
 		mSunPivot = ((GameObject)GameObject.Instantiate(SunPivotPrefabObj, Vector3.zero, SunPivotPrefabObj.transform.rotation)).GetComponent<SunPivot>();
 		mSunPivot.Init();
 
@@ -490,7 +490,7 @@ public class GameState : MonoBehaviour
 		// level.
 		UnityStandardAssets.ImageEffects.Bloom bloomObj = (UnityStandardAssets.ImageEffects.Bloom)primaryCamera.GetComponent("Bloom");
 		UnityStandardAssets.ImageEffects.BloomOptimized bloomObjOpt = (UnityStandardAssets.ImageEffects.BloomOptimized)primaryCamera.GetComponent("BloomOptimized");
-		UnityStandardAssets.ImageEffects.Antialiasing antiAliasingObj = (UnityStandardAssets.ImageEffects.Antialiasing)primaryCamera.GetComponent<UnityStandardAssets.ImageEffects.Antialiasing>();
+		UnityStandardAssets.ImageEffects.Antialiasing antiAliasingObj = primaryCamera.GetComponent<UnityStandardAssets.ImageEffects.Antialiasing>();
 		
 		bool useOptimized = false;
 
@@ -786,8 +786,8 @@ public class GameState : MonoBehaviour
 
 		if(!save)
 		{
-			mOptions.mMusicVolume = ((float)musicVolumePercent) / 100f;
-			mOptions.mSfXVolume = ((float)sfxVolumePercent) / 100f;
+			mOptions.mMusicVolume = musicVolumePercent / 100f;
+			mOptions.mSfXVolume = sfxVolumePercent / 100f;
 		}
 		
 		if(save)
@@ -1206,9 +1206,9 @@ public class GameState : MonoBehaviour
 	}
 
 
-	public void EnterGameMode(WorldInfo worldInfo, GameEnvironmentOverride OverrideParms, OnFinishLoading onSuccesss, OnFinishLoading onFailed = null)
+	public void EnterGameMode(WorldInfo worldInfo, GameEnvironmentOverride OverrideParms, OnFinishLoading onSuccess, OnFinishLoading onFailed = null)
 	{
-		StartCoroutine(EnterGameModeDelayed(worldInfo, OverrideParms, onSuccesss, onFailed));
+		StartCoroutine(EnterGameModeDelayed(worldInfo, OverrideParms, onSuccess, onFailed));
 	}
 
 	public void SetVRViewBlockEnabled(bool enabled)
@@ -1252,8 +1252,7 @@ public class GameState : MonoBehaviour
 			Debug.Log("Entering game mode with overrideParms. Region: " + OverrideParms.startStageIndex);
 		}
 
-		string saveKey = string.Empty;
-		saveKey = WorldBrowser.GetSaveKeyForLevel(worldInfo);
+		string saveKey = WorldBrowser.GetSaveKeyForLevel(worldInfo);
 		// The first time a world is entered it is marked as visited and the world browser is told
 		// to refresh.
 		if (SaveGame.GetInt(saveKey, 0) == 0) {
@@ -1263,8 +1262,7 @@ public class GameState : MonoBehaviour
 
 		bPlayingApocalypseMode = (worldInfo.IsBuiltInWorld() && worldInfo.localFile.name.Contains("Apocalypse"));
 
-        bool useOptimization = false;
-        useOptimization = worldInfo.optimizedLoad;
+        bool useOptimization = worldInfo.optimizedLoad;
 
         if(useOptimization == false) {
             // Load world from file
@@ -1851,7 +1849,7 @@ public class GameState : MonoBehaviour
         }
 
         try {
-            GameObject loadedAsset = (GameObject)Resources.Load<ParseInitializeBehaviour>("ParseInitializer").gameObject;
+            GameObject loadedAsset = Resources.Load<ParseInitializeBehaviour>("ParseInitializer").gameObject;
 
             ParseInitializer = GameObject.Instantiate(loadedAsset) as GameObject;
             ParseInitializer.transform.parent= persistentObjectRoot;
