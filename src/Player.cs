@@ -160,7 +160,7 @@ public class Player : MonoBehaviour
 	private AudioSource mCoinAudioSource;
 	private CharacterController character;
 
-	private float mGryoWheel;
+	private float mGyroWheel;
 	private float mTurnAccel;
 
 	public Projector leftProjector;
@@ -781,7 +781,7 @@ public class Player : MonoBehaviour
 
 		this.mHorizonOffset = GameState.Instance().sunPivot.mHorizonRootObjOffset;
 
-        this.mCoinAudioSource = this.gameObject.AddComponent<AudioSource>() as AudioSource;
+        this.mCoinAudioSource = this.gameObject.AddComponent<AudioSource>();
 		this.mMusicGenerator = GameState.Instance().mMusicGenerator;
 
 		RaceTheSunHUD.Instance().SetPlayer(this);
@@ -932,8 +932,8 @@ public class Player : MonoBehaviour
 
         this.SetVisible(true);
 
-        // Undoes the ground-collision ignore set by DeathSequence.
-        Physics.IgnoreLayerCollision(10, 11, false);
+        // Undoes the building-collision ignore set by DeathSequence.
+        Physics.IgnoreLayerCollision(GameState.LAYER_BUILDINGS, 11, false);
 
         // Restore camera in case we are recycling from a game over where we zoomed out.
         this.StopCoroutine("DoGameOverCameraSequence");
@@ -953,7 +953,7 @@ public class Player : MonoBehaviour
 
         this.bDead = false;
 
-        this.mGryoWheel = 0.0f;
+        this.mGyroWheel = 0.0f;
         this.SetPlayerMessage(null);
 
         this.UpdateHUD_Jumps();
@@ -1242,7 +1242,7 @@ public class Player : MonoBehaviour
 				
 				//gyro wheel is based on initial steering input, it should not be influced by the ship orientation
 				float gyroWheelSpeed = clamp180(turnPct * 5.0f);
-				gyroWheelSpeed += -this.mGryoWheel;
+				gyroWheelSpeed += -this.mGyroWheel;
 				
 				float curCamRoll = clamp180(this.mCamera.localRotation.eulerAngles.z);
 				
@@ -1856,7 +1856,7 @@ public class Player : MonoBehaviour
 	private IEnumerator DeathSequence(string deathMessage)
     {
         //prevent the object colliding with the ground
-        Physics.IgnoreLayerCollision(10, 11, true);
+        Physics.IgnoreLayerCollision(GameState.LAYER_BUILDINGS, 11, true);
 		
 		//wait for end of frame to ensure collisions are settled
 		//and camera is in its final position.
@@ -2784,7 +2784,7 @@ public class Player : MonoBehaviour
 	
 	private void GiveExtraPoints(int points)
 	{
-		float multiplier = (float)(roundStats.multiplier);
+		float multiplier = roundStats.multiplier;
 		// extraPoints is only the multiplied figure shown on the HUD and kept in roundStats. The
 		// real score goes through AddPoints, which applies the multiplier itself.
 		int extraPoints = (int)(points * multiplier);
